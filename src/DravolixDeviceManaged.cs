@@ -1,0 +1,47 @@
+using System;
+using SensorApiNet.Enums;
+
+namespace SensorApiNet
+{
+    /// <summary>
+    /// Two devices are equal when serial number and location match; description and type are
+    /// ignored.
+    /// </summary>
+    public class DravolixDeviceManaged : IEquatable<DravolixDeviceManaged>
+    {
+        public DravolixDeviceManaged(string serialNumber, string description, DravolixDeviceType type, uint locationId)
+        {
+            SerialNumber = serialNumber;
+            Description = description;
+            Type = type;
+            LocationId = locationId;
+        }
+
+        public string SerialNumber { get; }
+        public string Description { get; }
+        public DravolixDeviceType Type { get; }
+        public uint LocationId { get; }
+
+        public bool Equals(DravolixDeviceManaged other)
+        {
+            // The serial numbers are compared with ordinal string equality, so two null serials
+            // count as equal.
+            return other != null && LocationId == other.LocationId && SerialNumber == other.SerialNumber;
+        }
+
+        public override bool Equals(object obj)
+        {
+            return obj is DravolixDeviceManaged && Equals((DravolixDeviceManaged) obj);
+        }
+
+        public override int GetHashCode()
+        {
+            // Overflow wraps instead of throwing. GetHashCode throws when SerialNumber is null,
+            // even though Equals accepts a null SerialNumber.
+            unchecked
+            {
+                return (SerialNumber.GetHashCode() * 7) + LocationId.GetHashCode();
+            }
+        }
+    }
+}
