@@ -27,21 +27,21 @@ namespace SensorApiNet
         [DllImport(
             SensorApiDllName,
             CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus CreateConnectedDeviceList(
-            DravolixDevice** deviceList, out uint numDevices, string halLibraryName);
+        private static extern unsafe FpcStatus CreateConnectedDeviceList(
+            FpcDevice** deviceList, out uint numDevices, string halLibraryName);
 
         [DllImport(
             SensorApiDllName,
             CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus DestroyConnectedDeviceList(
-            DravolixDevice* deviceList, uint numDevices, string halLibraryName);
+        private static extern unsafe FpcStatus DestroyConnectedDeviceList(
+            FpcDevice* deviceList, uint numDevices, string halLibraryName);
 
         public unsafe List<DravolixDeviceManaged> GetConnectedDevices()
         {
             _log.Debug("GetConnectedDevices (SensorApiNet)", nameof(GetConnectedDevices));
 
             var connectedDevices = new List<DravolixDeviceManaged>();
-            DravolixDevice* rawDeviceList = null;
+            FpcDevice* rawDeviceList = null;
 
             // The native call fills rawDeviceList and numDevices, and is passed the HAL interface
             // name from the native sensor API.
@@ -51,7 +51,7 @@ namespace SensorApiNet
                 _sensorApiNative.HalInterfaceName);
             // On a failure status the exception is thrown before any native list is read or
             // destroyed.
-            if (status != DravolixStatus.DRAVOLIX_STATUS_OK)
+            if (status != FpcStatus.FPC_SUCCESS)
             {
                 throw new SensorApiException(status, nameof(GetConnectedDevices));
             }

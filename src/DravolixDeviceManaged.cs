@@ -9,7 +9,7 @@ namespace SensorApiNet
     /// </summary>
     public class DravolixDeviceManaged : IEquatable<DravolixDeviceManaged>
     {
-        public DravolixDeviceManaged(string serialNumber, string description, DravolixDeviceType type, uint locationId)
+        public DravolixDeviceManaged(string serialNumber, string description, FpcDeviceType type, uint locationId)
         {
             SerialNumber = serialNumber;
             Description = description;
@@ -19,7 +19,7 @@ namespace SensorApiNet
 
         public string SerialNumber { get; }
         public string Description { get; }
-        public DravolixDeviceType Type { get; }
+        public FpcDeviceType Type { get; }
         public uint LocationId { get; }
 
         public bool Equals(DravolixDeviceManaged other)

@@ -395,6 +395,19 @@ namespace SensorApiNet
 
         private static SensorApiNativeLogHelper _logHelper;
 
+        /// <summary>
+        /// The first instance creates the shared log helper and hands its callback to the native
+        /// library, so native log lines without a device handle reach the first instance's log.
+        /// </summary>
+        private void InitSingletonLogHelper()
+        {
+            if (_logHelper == null)
+            {
+                _logHelper = CreateLogHelper();
+                SetLogCallback(_logHelper.LogCallback, FpcLoggingLevel.SAPI_LOG_DEBUG);
+            }
+        }
+
         private static void AddInstanceLog(IntPtr deviceHandle, ILog log)
         {
             _logHelper.AddInstanceLog(deviceHandle, log);

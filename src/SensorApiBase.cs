@@ -23,12 +23,12 @@ namespace SensorApiNet
         }
 
         /// <summary>
-        /// Any status other than FPC_OK throws, and the exception carries the caller name as its
+        /// Any status other than FPC_SUCCESS throws, and the exception carries the caller name as its
         /// command.
         /// </summary>
         protected static void ThrowIfFailed(FpcStatus status, [CallerMemberName] string callingMethodName = "")
         {
-            if (status != FpcStatus.FPC_OK)
+            if (status != FpcStatus.FPC_SUCCESS)
             {
                 throw new Exception.SensorApiException(callingMethodName, status);
             }

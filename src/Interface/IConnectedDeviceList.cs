@@ -7,6 +7,6 @@ namespace SensorApiNet.Interface
         /// <summary>
         /// This returns a List object, so callers may modify the result.
         /// </summary>
-        List<FpcDeviceManaged> GetConnectedDevices();
+        List<DravolixDeviceManaged> GetConnectedDevices();
     }
 }

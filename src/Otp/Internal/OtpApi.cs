@@ -24,34 +24,34 @@ namespace SensorApiNet.Otp.Internal
         private const int MaxSizeVendorSection = 31;
 
         [DllImport(SensorApiDllName, EntryPoint = "ReadOtp", CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus Read(SensorDriverStruct* sensor, out OtpInfoNative info);
+        private static extern unsafe FpcStatus Read(SensorDriverStruct* sensor, out OtpInfoNative info);
 
         [DllImport(SensorApiDllName, CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus WriteOtpWaferSectionV1(SensorDriverStruct* sensor, ref OtpWaferSectionNative section);
+        private static extern unsafe FpcStatus WriteOtpWaferSectionV1(SensorDriverStruct* sensor, ref OtpWaferSectionNative section);
 
         [DllImport(SensorApiDllName, CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus WriteOtpWaferSectionV2(SensorDriverStruct* sensor, ref OtpWaferSectionNative section);
+        private static extern unsafe FpcStatus WriteOtpWaferSectionV2(SensorDriverStruct* sensor, ref OtpWaferSectionNative section);
 
         [DllImport(SensorApiDllName, CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus WriteOtpWaferSectionV63(SensorDriverStruct* sensor);
+        private static extern unsafe FpcStatus WriteOtpWaferSectionV63(SensorDriverStruct* sensor);
 
         [DllImport(SensorApiDllName, CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus WriteOtpPackageSectionV1(SensorDriverStruct* sensor, ref OtpPackageSectionNativeV1 section);
+        private static extern unsafe FpcStatus WriteOtpPackageSectionV1(SensorDriverStruct* sensor, ref OtpPackageSectionNativeV1 section);
 
         [DllImport(SensorApiDllName, CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus WriteOtpPackageSectionV2(SensorDriverStruct* sensor, ref OtpPackageSectionNativeV2 section);
+        private static extern unsafe FpcStatus WriteOtpPackageSectionV2(SensorDriverStruct* sensor, ref OtpPackageSectionNativeV2 section);
 
         [DllImport(SensorApiDllName, CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus WriteOtpPackageSectionV3(SensorDriverStruct* sensor, ref OtpPackageSectionNativeV3 section);
+        private static extern unsafe FpcStatus WriteOtpPackageSectionV3(SensorDriverStruct* sensor, ref OtpPackageSectionNativeV3 section);
 
         [DllImport(SensorApiDllName, CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus WriteOtpModuleSectionV1(SensorDriverStruct* sensor, ref OtpModuleSectionNativeV1 section);
+        private static extern unsafe FpcStatus WriteOtpModuleSectionV1(SensorDriverStruct* sensor, ref OtpModuleSectionNativeV1 section);
 
         [DllImport(SensorApiDllName, CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus WriteOtpModuleSectionV2(SensorDriverStruct* sensor, ref OtpModuleSectionNativeV2 section);
+        private static extern unsafe FpcStatus WriteOtpModuleSectionV2(SensorDriverStruct* sensor, ref OtpModuleSectionNativeV2 section);
 
         [DllImport(SensorApiDllName, CallingConvention = CallingConvention.Cdecl)]
-        private static extern unsafe DravolixStatus WriteOtpVendorSection(SensorDriverStruct* sensor, ref OtpVendorSectionNative section);
+        private static extern unsafe FpcStatus WriteOtpVendorSection(SensorDriverStruct* sensor, ref OtpVendorSectionNative section);
 
         private readonly unsafe SensorDriverStruct* _sensorDriverStruct;
 
@@ -80,7 +80,7 @@ namespace SensorApiNet.Otp.Internal
         public void Write(IOtpSection section)
         {
             LogMethodEntry("Write");
-            DravolixStatus res;
+            FpcStatus res;
 
             if (section is OtpWaferSectionV1V2)
             {
@@ -128,7 +128,7 @@ namespace SensorApiNet.Otp.Internal
         /// Versions 1 and 2 share one native layout but use separate driver entry points, so the
         /// version chosen when the section was built decides which one is called.
         /// </summary>
-        private unsafe DravolixStatus Write(OtpWaferSectionV1V2 section)
+        private unsafe FpcStatus Write(OtpWaferSectionV1V2 section)
         {
             LogMethodEntry("Write");
             switch (section.Version)
@@ -148,37 +148,37 @@ namespace SensorApiNet.Otp.Internal
         /// This version carries no data fields, so the section object itself is not passed to the
         /// driver.
         /// </summary>
-        private unsafe DravolixStatus Write(OtpWaferSectionV63 section)
+        private unsafe FpcStatus Write(OtpWaferSectionV63 section)
         {
             LogMethodEntry("Write");
             return WriteOtpWaferSectionV63(_sensorDriverStruct);
         }
 
-        private unsafe DravolixStatus Write(OtpPackageSectionV1 section)
+        private unsafe FpcStatus Write(OtpPackageSectionV1 section)
         {
             LogMethodEntry("Write");
             return WriteOtpPackageSectionV1(_sensorDriverStruct, ref section.Native);
         }
 
-        private unsafe DravolixStatus Write(OtpPackageSectionV2 section)
+        private unsafe FpcStatus Write(OtpPackageSectionV2 section)
         {
             LogMethodEntry("Write");
             return WriteOtpPackageSectionV2(_sensorDriverStruct, ref section.Native);
         }
 
-        private unsafe DravolixStatus Write(OtpPackageSectionV3 section)
+        private unsafe FpcStatus Write(OtpPackageSectionV3 section)
         {
             LogMethodEntry("Write");
             return WriteOtpPackageSectionV3(_sensorDriverStruct, ref section.Native);
         }
 
-        private unsafe DravolixStatus Write(OtpModuleSectionV1 section)
+        private unsafe FpcStatus Write(OtpModuleSectionV1 section)
         {
             LogMethodEntry("Write");
             return WriteOtpModuleSectionV1(_sensorDriverStruct, ref section.Native);
         }
 
-        private unsafe DravolixStatus Write(OtpModuleSectionV2 section)
+        private unsafe FpcStatus Write(OtpModuleSectionV2 section)
         {
             LogMethodEntry("Write");
             return WriteOtpModuleSectionV2(_sensorDriverStruct, ref section.Native);
@@ -188,7 +188,7 @@ namespace SensorApiNet.Otp.Internal
         /// Copies the payload into a buffer of exactly MaxSizeVendorSection bytes, for example 5
         /// data bytes give Length 5 and 26 trailing zeros.
         /// </summary>
-        private unsafe DravolixStatus Write(OtpVendorSection section)
+        private unsafe FpcStatus Write(OtpVendorSection section)
         {
             LogMethodEntry("Write");
 

@@ -20,22 +20,22 @@ namespace SensorApiNet.Otp.Internal
         #region Imports
 
         [DllImport(SensorApiDllName, EntryPoint = "DecodeOtpWaferSection", CallingConvention = CallingConvention.Cdecl)]
-        private static extern DravolixStatus DecodeOtpWaferSection(ref OtpInfoNative info, out OtpWaferSectionNative wafer);
+        private static extern FpcStatus DecodeOtpWaferSection(ref OtpInfoNative info, out OtpWaferSectionNative wafer);
         
         [DllImport(SensorApiDllName, EntryPoint = "DecodeOtpPackageSectionV1", CallingConvention = CallingConvention.Cdecl)]
-        private static extern DravolixStatus DecodeOtpPackageSection(ref OtpInfoNative info, out OtpPackageSectionNativeV1 package);
+        private static extern FpcStatus DecodeOtpPackageSection(ref OtpInfoNative info, out OtpPackageSectionNativeV1 package);
 
         [DllImport(SensorApiDllName, EntryPoint = "DecodeOtpPackageSectionV2", CallingConvention = CallingConvention.Cdecl)]
-        private static extern DravolixStatus DecodeOtpPackageSection(ref OtpInfoNative info, out OtpPackageSectionNativeV2 package);
+        private static extern FpcStatus DecodeOtpPackageSection(ref OtpInfoNative info, out OtpPackageSectionNativeV2 package);
 
         [DllImport(SensorApiDllName, EntryPoint = "DecodeOtpPackageSectionV3", CallingConvention = CallingConvention.Cdecl)]
-        private static extern DravolixStatus DecodeOtpPackageSection(ref OtpInfoNative info, out OtpPackageSectionNativeV3 package);
+        private static extern FpcStatus DecodeOtpPackageSection(ref OtpInfoNative info, out OtpPackageSectionNativeV3 package);
         
         [DllImport(SensorApiDllName, EntryPoint = "DecodeOtpModuleSectionV1", CallingConvention = CallingConvention.Cdecl)]
-        private static extern DravolixStatus DecodeOtpModuleSection(ref OtpInfoNative info, out OtpModuleSectionNativeV1 module);
+        private static extern FpcStatus DecodeOtpModuleSection(ref OtpInfoNative info, out OtpModuleSectionNativeV1 module);
 
         [DllImport(SensorApiDllName, EntryPoint = "DecodeOtpModuleSectionV2", CallingConvention = CallingConvention.Cdecl)]
-        private static extern DravolixStatus DecodeOtpModuleSection(ref OtpInfoNative info, out OtpModuleSectionNativeV2 module);
+        private static extern FpcStatus DecodeOtpModuleSection(ref OtpInfoNative info, out OtpModuleSectionNativeV2 module);
 
 
         #endregion

@@ -35,23 +35,23 @@ namespace SensorApiNet.Otp.Internal
             set { Native.TestResult = value; }
         }
 
-        public int DravolixProductVariant
+        public int FpcProductVariant
         {
-            get { return Native.DravolixProductVariant; }
+            get { return Native.FpcProductVariant; }
             set
             {
                 VerifyField(value, 0, 31);
-                Native.DravolixProductVariant = (byte) value;
+                Native.FpcProductVariant = (byte) value;
             }
         }
 
-        public int DravolixDesignVersionNumber
+        public int FpcDesignVersionNumber
         {
-            get { return Native.DravolixDesignVersionNumber; }
+            get { return Native.FpcDesignVersionNumber; }
             set
             {
                 VerifyField(value, 0, 31);
-                Native.DravolixDesignVersionNumber = (byte) value;
+                Native.FpcDesignVersionNumber = (byte) value;
             }
         }
 

@@ -33,13 +33,13 @@ namespace SensorApiNet.Otp.Internal
             set { Native.TestResult = value; }
         }
 
-        public int DravolixDesignVersionNumber
+        public int FpcDesignVersionNumber
         {
-            get { return Native.DravolixDesignVersionNumber; }
+            get { return Native.FpcDesignVersionNumber; }
             set
             {
                 VerifyField(value, 0, 255);
-                Native.DravolixDesignVersionNumber = (byte)value;
+                Native.FpcDesignVersionNumber = (byte)value;
             }
         }
     }

@@ -1,0 +1,9 @@
+namespace SensorApiNet.Otp.Interface
+{
+    /// <summary>
+    /// A section that IOtpApi.Write can write.
+    /// </summary>
+    public interface IOtpSection
+    {
+    }
+}

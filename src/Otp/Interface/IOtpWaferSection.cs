@@ -1,0 +1,9 @@
+namespace SensorApiNet.Otp.Interface
+{
+    /// <summary>
+    /// A decoded wafer section; cast it to the interface of its version.
+    /// </summary>
+    public interface IOtpWaferSection
+    {
+    }
+}

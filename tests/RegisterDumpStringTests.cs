@@ -1,0 +1,19 @@
+using System;
+using System.Runtime.CompilerServices;
+using Xunit;
+
+namespace SensorApiNet.Tests
+{
+    public class RegisterDumpStringTests
+    {
+        [Fact]
+        public void EachRecordBecomesHexBytesEndedBySemicolon()
+        {
+            var sensorApi = (SensorApi)RuntimeHelpers.GetUninitializedObject(typeof(SensorApi));
+            GC.SuppressFinalize(sensorApi);
+
+            Assert.Equal("1A FF;A8 00 08;", sensorApi.ConvertRegisterDumpToString(new byte[] { 0x02, 0x1A, 0xFF, 0x03, 0xA8, 0x00, 0x08 }));
+            Assert.Throws<IndexOutOfRangeException>(() => sensorApi.ConvertRegisterDumpToString(new byte[] { 0x03, 0x1A }));
+        }
+    }
+}
