@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 using Xunit;
 
 namespace SensorApiNet.Tests
@@ -9,8 +8,7 @@ namespace SensorApiNet.Tests
         [Fact]
         public void EachRecordBecomesHexBytesEndedBySemicolon()
         {
-            var sensorApi = (SensorApi)RuntimeHelpers.GetUninitializedObject(typeof(SensorApi));
-            GC.SuppressFinalize(sensorApi);
+            var sensorApi = Bench.Create();
 
             Assert.Equal("1A FF;A8 00 08;", sensorApi.ConvertRegisterDumpToString(new byte[] { 0x02, 0x1A, 0xFF, 0x03, 0xA8, 0x00, 0x08 }));
             Assert.Throws<IndexOutOfRangeException>(() => sensorApi.ConvertRegisterDumpToString(new byte[] { 0x03, 0x1A }));

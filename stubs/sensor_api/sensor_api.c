@@ -1,0 +1,807 @@
+/*
+ * Stand-in for the native sensor library sensor_api.dll, which drives a USB adapter and, through
+ * it, a fingerprint sensor, and cannot be had here. It simulates a bench of three adapters:
+ *   A  FT232H   holds sensor 1 (FTR companion chip, OTP, analog finger detect and sampling)
+ *   B  FT4232H  holds sensor 2 (CS50 companion chip, none of those)
+ *   C  FT232H   holds no sensor
+ * Each answer is computed from what the caller did before, and each driver struct keeps its own
+ * state. Its exported functions are those that SensorApiNet's DllImports name, with their
+ * signatures; the structs are laid out as the C# structs they mirror.
+ *
+ * The finger is register 0xD0 (one byte): each set bit is one covered zone of the sensor, so
+ * a caller puts a finger on the sensor by writing that register.
+ */
+#include <stdarg.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+
+#define FINGER_REGISTER 0xD0
+#define ADAPTER_COUNT 3
+#define MAX_VARIANTS 8
+
+/* FpcStatus */
+enum
+{
+    FPC_SUCCESS = 0x00,
+    FPC_SENSORSTRUCT_IS_NULL = 0x06,
+    FPC_SENSOR_MODEL_UNKNOWN = 0x07,
+    FPC_DEVICE_NOT_FOUND = 0x0C,
+    FPC_DEVICE_NOT_OPENED = 0x0D,
+    FPC_VALUE_IS_NULL = 0x0E,
+    FPC_SENSOR_CONFIGURATION_DOES_NOT_EXIST = 0x10,
+    FPC_DOES_NOT_SUPPORT_THIS_COMPANION_CHIP = 0x11,
+    FPC_NOT_IMPLEMENTED = 0x19,
+    FPC_OUT_OF_BOUNDS = 0x3D,
+    FPC_SENSORSTRUCT_NOT_CONNECTED = 69,
+    FPC_DEVICE_ALREADY_OPEN = 70
+};
+
+/* FpcLoggingLevel, FpcSwingDetection, sensor_type_t, fpc_companion_chip_type_t, Revision */
+enum { SAPI_LOG_DEBUG = 0 };
+enum { FPC_AUTO_DETECT_SWING = 0, FPC_FORCE_TX = 1, FPC_FORCE_SWING = 2 };
+enum { SENSOR_TYPE_INVALID = 1 };
+enum { COMPANION_UNKNOWN = 0, COMPANION_CS50 = 2, COMPANION_FTR = 3 };
+enum { REVISION_1 = 0x00, REVISION_2 = 0x01, REVISION_NOT_SUPPORTED = 0xFF };
+
+typedef void (*log_callback_t)(void *device_handle, const char *message, int32_t log_level,
+    const char *function_name, const char *file, uint32_t line);
+
+/* Structs.FpcDevice */
+typedef struct
+{
+    const char *serial_number;
+    const char *description;
+    int32_t type;
+    uint32_t location_id;
+} fpc_device_t;
+
+/* Structs.SapiGpioSetup_t */
+typedef struct
+{
+    int32_t red_dir;
+    int32_t yellow_dir;
+    int32_t green_dir;
+} sapi_gpio_setup_t;
+
+/* Structs.FpcGpioCtrl_t (Pack = 1) */
+typedef struct __attribute__((packed))
+{
+    uint8_t led_override;
+    int32_t direction[3];
+    int32_t level[3];
+} gpio_ctrl_t;
+
+/* Structs.FpcHalDeviceHandle_t */
+typedef struct
+{
+    void *comm_handle;
+    int32_t device_type;
+    log_callback_t log_callback;
+    gpio_ctrl_t gpio_ctrl;
+    void *hal_func;
+    void *hal_func_handle;
+} hal_device_handle_t;
+
+/* FpcCCore.fpc_sensor_info_t */
+typedef struct
+{
+    int32_t product_type;
+    int32_t sensor_type;
+    uint32_t image_width;
+    uint32_t image_height;
+} sensor_info_t;
+
+/* FpcCCore.Hardware.HardwareDescriptor: a zero field holds no value. */
+typedef struct
+{
+    int32_t sensor_type;
+    int32_t companion_type;
+    int32_t coating;
+    uint16_t sensor_hardware_id;
+    uint8_t sensor_revision;
+} hw_descriptor_t;
+
+/* FpcCCore.Hardware.Internal.fpc_hw_details_t */
+typedef struct
+{
+    const char *name;
+    uint32_t image_width;
+    uint32_t image_height;
+} hw_details_t;
+
+/* Structs.SimpleFeature */
+typedef struct
+{
+    int32_t version;
+    uint16_t value_length;
+    const void *value;
+} simple_feature_t;
+
+/* FpcPxlCtrl */
+typedef struct
+{
+    uint8_t enable_dac_offset;
+    uint8_t dac_offset;
+    uint8_t pxl_gain;
+    uint8_t enable_dac_offset_range_compression;
+} pxl_ctrl_t;
+
+/* Structs.FpcImageCaptureConfig */
+typedef struct
+{
+    uint8_t finger_subarea;
+    pxl_ctrl_t finger_detect_pxl_ctrl;
+    uint8_t finger_detect_shift;
+    uint8_t finger_detect_gain;
+    pxl_ctrl_t default_capture_pxl_ctrl;
+    uint8_t default_capture_shift;
+    uint8_t default_capture_gain;
+    pxl_ctrl_t analog_sample_pxl_ctrl;
+    uint8_t analog_sample_shift;
+    uint8_t analog_sample_gain;
+} image_capture_config_t;
+
+/* Structs.ProductConfiguration */
+typedef struct
+{
+    const char *friendly_name;
+    const void *recommended_register_setting;
+    simple_feature_t finger_detect_threshold;
+    simple_feature_t finger_detect_control;
+    image_capture_config_t image_capture_config;
+    const void *image_type_common_config;
+    const void *image_type_rev2_config;
+    const void *image_type_rev2_adc_config;
+    const void *image_type_voltage_booster_setting;
+    const void *inverted_checkerboard_vectors;
+    const void *checkerboard_vectors;
+    const void *pixel_calibration_vectors;
+    uint32_t product_flags;
+} product_configuration_t;
+
+/* Structs.SensorFeatures (Pack = 1) */
+typedef struct __attribute__((packed))
+{
+    int32_t capture_mode;
+    int32_t otp_support;
+} sensor_features_t;
+
+/* Structs.FpcSensor */
+typedef struct
+{
+    sensor_info_t sensor_info;
+    uint16_t sensor_hardware_id;
+    uint16_t companion_hardware_id;
+    uint32_t sensor_width;
+    uint32_t sensor_height;
+    uint8_t revision;
+    uint8_t fab;
+    sensor_features_t sensor_features;
+    product_configuration_t product_configuration;
+    uint32_t spi_max_freq;
+    uint8_t register_revisions[128];
+    hw_descriptor_t selected_hardware;
+    hw_descriptor_t possible_hardware[MAX_VARIANTS];
+} fpc_sensor_t;
+
+/* Structs.SensorDriverStruct */
+typedef struct
+{
+    hal_device_handle_t device_handle;
+    int32_t swing_detection;
+    fpc_sensor_t *connected_sensor;
+} sensor_driver_t;
+
+/* The bench */
+
+typedef struct
+{
+    int32_t sensor_type;
+    int32_t product_type;
+    uint16_t hardware_id;
+    int32_t companion_type;
+    uint16_t companion_hardware_id;
+    int32_t swing_detection; /* the forced swing detection that fits the companion chip */
+    uint8_t revision;
+    uint32_t width;
+    uint32_t height;
+    uint32_t spi_max_freq;
+    int has_otp;
+    int has_analog; /* analog finger detect and analog sampling */
+    uint8_t pxl_ctrl_revision;
+    int variant_count;
+    int32_t coatings[MAX_VARIANTS];
+    const char *names[MAX_VARIANTS];
+} sensor_model_t;
+
+static const sensor_model_t sensor_models[] =
+{
+    { 20, 1, 0x0A14, COMPANION_FTR, 0x0301, FPC_FORCE_TX, 2, 112, 88, 30000000, 1, 1, REVISION_2,
+        2, { 1, 2 }, { "Bench Sensor 1, coating 1", "Bench Sensor 1, coating 2" } },
+    { 21, 2, 0x0B21, COMPANION_CS50, 0x0502, FPC_FORCE_SWING, 1, 64, 72, 15000000, 0, 0, REVISION_1,
+        1, { 3 }, { "Bench Sensor 2" } }
+};
+
+typedef struct
+{
+    fpc_device_t device;
+    const sensor_model_t *sensor;
+} adapter_t;
+
+static const adapter_t adapters[ADAPTER_COUNT] =
+{
+    { { "FT1A0001", "Sensor adapter A", 8, 0x1011 }, &sensor_models[0] },
+    { { "FT1B0002", "Sensor adapter B", 7, 0x1012 }, &sensor_models[1] },
+    { { "FT1C0003", "Sensor adapter C", 8, 0x1013 }, NULL }
+};
+
+/* The register file: a register that a sensor lacks is absent from its file. */
+
+enum { READABLE = 1, WRITABLE = 2 };
+enum { R_IRQ, R_HWID, R_ADC, R_CAPTURE_MODE, R_IMAGE_TYPE, R_PXL_CTRL, R_CHECKERBOARD,
+    R_ANALOG_FINGER_DETECT, R_PIXEL_CALIBRATION, R_FINGER, REGISTER_COUNT };
+
+typedef struct
+{
+    uint8_t address;
+    uint8_t size;
+    uint8_t access;
+    uint8_t analog_only; /* only on a sensor with analog finger detect */
+    uint8_t defaults[8];
+} sensor_register_t;
+
+static const sensor_register_t registers[REGISTER_COUNT] =
+{
+    [R_IRQ] = { 0x18, 1, READABLE | WRITABLE, 0, { 0 } },
+    [R_HWID] = { 0xFC, 2, READABLE, 0, { 0 } }, /* the sensor's hardware id, high byte first */
+    [R_ADC] = { 0xA0, 2, READABLE | WRITABLE, 0, { 0, 4 } }, /* shift, gain */
+    [R_CAPTURE_MODE] = { 0xA4, 2, READABLE | WRITABLE, 0, { 0, 1 } }, /* sampling mode, down sampling */
+    [R_IMAGE_TYPE] = { 0xA6, 1, READABLE | WRITABLE, 0, { 1 } },
+    [R_PXL_CTRL] = { 168, 4, READABLE | WRITABLE, 0, { 0, 0, 8, 0 } }, /* as FpcPxlCtrl */
+    [R_CHECKERBOARD] = { 0xAA, 2, READABLE | WRITABLE, 0, { 0, 0 } }, /* normal, active current */
+    [R_ANALOG_FINGER_DETECT] = { 172, 4, READABLE | WRITABLE, 1, { 0 } }, /* plates 3 to 0 */
+    [R_PIXEL_CALIBRATION] = { 0xAE, 2, READABLE | WRITABLE, 0, { 0xFF, 0 } }, /* profile, vectors set */
+    [R_FINGER] = { FINGER_REGISTER, 1, READABLE | WRITABLE, 0, { 0 } }
+};
+
+/* The simulated state behind device_handle.comm_handle */
+typedef struct
+{
+    int adapter; /* -1 while closed */
+    uint32_t spi_frequency;
+    uint8_t values[ADAPTER_COUNT][REGISTER_COUNT][8];
+    int possible_count;
+    int possible_variants[MAX_VARIANTS];
+    int selected;
+} state_t;
+
+static log_callback_t global_log_callback;
+static int32_t global_log_level = SAPI_LOG_DEBUG;
+
+static void log_line(sensor_driver_t *sensor, const char *function, int line, const char *format, ...)
+{
+    log_callback_t callback = sensor ? sensor->device_handle.log_callback : global_log_callback;
+    if (callback == NULL || SAPI_LOG_DEBUG < global_log_level)
+    {
+        return;
+    }
+    char message[256];
+    va_list arguments;
+    va_start(arguments, format);
+    vsnprintf(message, sizeof(message), format, arguments);
+    va_end(arguments);
+    callback(sensor, message, SAPI_LOG_DEBUG, function, "sensor_api.c", (uint32_t)line);
+}
+
+#define LOG(sensor, ...) log_line(sensor, __func__, __LINE__, __VA_ARGS__)
+
+static state_t *state_of(sensor_driver_t *sensor)
+{
+    return (state_t *)sensor->device_handle.comm_handle;
+}
+
+static const sensor_model_t *model_of(sensor_driver_t *sensor)
+{
+    return adapters[state_of(sensor)->adapter].sensor;
+}
+
+/* The status of a call that needs an opened device and, where asked, a connected sensor. */
+static int check(sensor_driver_t *sensor, int needs_sensor)
+{
+    if (sensor == NULL)
+    {
+        return FPC_SENSORSTRUCT_IS_NULL;
+    }
+    if (state_of(sensor)->adapter < 0)
+    {
+        return FPC_DEVICE_NOT_OPENED;
+    }
+    if (needs_sensor && sensor->connected_sensor == NULL)
+    {
+        return FPC_SENSORSTRUCT_NOT_CONNECTED;
+    }
+    return FPC_SUCCESS;
+}
+
+#define CHECK(sensor, needs_sensor) \
+    do { int check_status = check(sensor, needs_sensor); if (check_status != FPC_SUCCESS) return check_status; } while (0)
+
+static int has_register(const sensor_model_t *model, int index)
+{
+    return model != NULL && (!registers[index].analog_only || model->has_analog);
+}
+
+/* Restores the power-on defaults of the registers of the adapter's sensor. */
+static void reset_registers(state_t *state, int adapter)
+{
+    const sensor_model_t *model = adapters[adapter].sensor;
+    for (int i = 0; i < REGISTER_COUNT; i++)
+    {
+        memcpy(state->values[adapter][i], registers[i].defaults, sizeof(registers[i].defaults));
+    }
+    if (model != NULL)
+    {
+        state->values[adapter][R_HWID][0] = (uint8_t)(model->hardware_id >> 8);
+        state->values[adapter][R_HWID][1] = (uint8_t)model->hardware_id;
+    }
+}
+
+static hw_descriptor_t descriptor_of(const sensor_model_t *model, int variant)
+{
+    hw_descriptor_t descriptor = { model->sensor_type, model->companion_type, model->coatings[variant],
+        model->hardware_id, model->revision };
+    return descriptor;
+}
+
+static hw_details_t details_of(const sensor_model_t *model, int variant)
+{
+    hw_details_t details = { model->names[variant], model->width, model->height };
+    return details;
+}
+
+static const sensor_model_t *find_model(int32_t sensor_type, int32_t product_type)
+{
+    for (size_t i = 0; i < sizeof(sensor_models) / sizeof(sensor_models[0]); i++)
+    {
+        if (sensor_models[i].sensor_type == sensor_type || sensor_models[i].product_type == product_type)
+        {
+            return &sensor_models[i];
+        }
+    }
+    return NULL;
+}
+
+/* Logging and the driver struct */
+
+void SetLogCallback(log_callback_t log_callback, int32_t log_level)
+{
+    global_log_callback = log_callback;
+    global_log_level = log_level;
+}
+
+sensor_driver_t *CreateSensorDriverStruct(log_callback_t log_callback, const char *hal_library_name)
+{
+    sensor_driver_t *sensor = calloc(1, sizeof(sensor_driver_t));
+    state_t *state = calloc(1, sizeof(state_t));
+    if (sensor == NULL || state == NULL)
+    {
+        free(sensor);
+        free(state);
+        return NULL;
+    }
+    state->adapter = -1;
+    for (int adapter = 0; adapter < ADAPTER_COUNT; adapter++)
+    {
+        reset_registers(state, adapter);
+    }
+    sensor->device_handle.comm_handle = state;
+    sensor->device_handle.log_callback = log_callback;
+    LOG(sensor, "driver struct created for %s", hal_library_name ? hal_library_name : "(no HAL)");
+    return sensor;
+}
+
+void DestroySensorDriverStruct(sensor_driver_t *sensor)
+{
+    if (sensor != NULL)
+    {
+        free(sensor->connected_sensor);
+        free(sensor->device_handle.comm_handle);
+        free(sensor);
+    }
+}
+
+/* The adapters */
+
+int CreateConnectedDeviceList(fpc_device_t **device_list, uint32_t *num_devices, const char *hal_library_name)
+{
+    if (device_list == NULL || num_devices == NULL)
+    {
+        return FPC_VALUE_IS_NULL;
+    }
+    *device_list = malloc(sizeof(fpc_device_t) * ADAPTER_COUNT);
+    for (int i = 0; i < ADAPTER_COUNT; i++)
+    {
+        (*device_list)[i] = adapters[i].device;
+    }
+    *num_devices = ADAPTER_COUNT;
+    LOG(NULL, "%d adapters listed through %s", ADAPTER_COUNT, hal_library_name ? hal_library_name : "(no HAL)");
+    return FPC_SUCCESS;
+}
+
+int DestroyConnectedDeviceList(fpc_device_t *device_list, uint32_t num_devices, const char *hal_library_name)
+{
+    (void)num_devices;
+    (void)hal_library_name;
+    free(device_list);
+    return FPC_SUCCESS;
+}
+
+static int open_adapter(sensor_driver_t *sensor, int adapter, const char *function)
+{
+    if (adapter < 0)
+    {
+        return FPC_DEVICE_NOT_FOUND;
+    }
+    state_of(sensor)->adapter = adapter;
+    sensor->device_handle.device_type = adapters[adapter].device.type;
+    log_line(sensor, function, __LINE__, "opened %s", adapters[adapter].device.serial_number);
+    return FPC_SUCCESS;
+}
+
+static int find_adapter(const char *serial_number, uint32_t location_id)
+{
+    for (int i = 0; i < ADAPTER_COUNT; i++)
+    {
+        if (serial_number ? strcmp(serial_number, adapters[i].device.serial_number) == 0
+                          : location_id == adapters[i].device.location_id)
+        {
+            return i;
+        }
+    }
+    return -1;
+}
+
+int OpenDevice(sensor_driver_t *sensor, const char *serial_number)
+{
+    if (sensor == NULL)
+    {
+        return FPC_SENSORSTRUCT_IS_NULL;
+    }
+    if (state_of(sensor)->adapter >= 0)
+    {
+        return FPC_DEVICE_ALREADY_OPEN;
+    }
+    return open_adapter(sensor, serial_number ? find_adapter(serial_number, 0) : 0, __func__);
+}
+
+int OpenDeviceWithGpioConfig(sensor_driver_t *sensor, const char *serial_number, const sapi_gpio_setup_t *gpio_config)
+{
+    if (gpio_config == NULL)
+    {
+        return FPC_VALUE_IS_NULL;
+    }
+    int status = OpenDevice(sensor, serial_number);
+    if (status == FPC_SUCCESS)
+    {
+        sensor->device_handle.gpio_ctrl.direction[0] = gpio_config->red_dir;
+        sensor->device_handle.gpio_ctrl.direction[1] = gpio_config->yellow_dir;
+        sensor->device_handle.gpio_ctrl.direction[2] = gpio_config->green_dir;
+    }
+    return status;
+}
+
+int OpenDeviceByDeviceInfo(sensor_driver_t *sensor, const fpc_device_t *device_info)
+{
+    if (sensor == NULL)
+    {
+        return FPC_SENSORSTRUCT_IS_NULL;
+    }
+    if (device_info == NULL)
+    {
+        return FPC_VALUE_IS_NULL;
+    }
+    if (state_of(sensor)->adapter >= 0)
+    {
+        return FPC_DEVICE_ALREADY_OPEN;
+    }
+    return open_adapter(sensor, find_adapter(NULL, device_info->location_id), __func__);
+}
+
+int Close(sensor_driver_t *sensor)
+{
+    CHECK(sensor, 0);
+    LOG(sensor, "closed %s", adapters[state_of(sensor)->adapter].device.serial_number);
+    free(sensor->connected_sensor);
+    sensor->connected_sensor = NULL;
+    state_of(sensor)->adapter = -1;
+    return FPC_SUCCESS;
+}
+
+/* Identifying and connecting the sensor */
+
+int ReadOutSensorType(sensor_driver_t *sensor, uint16_t *hwid, int32_t *sensor_model)
+{
+    CHECK(sensor, 0);
+    const sensor_model_t *model = model_of(sensor);
+    *hwid = model ? model->hardware_id : 0;
+    *sensor_model = model ? model->sensor_type : SENSOR_TYPE_INVALID;
+    return FPC_SUCCESS;
+}
+
+int ReadOutCompanionType(sensor_driver_t *sensor, uint16_t *hw_id, int32_t *companion_type)
+{
+    CHECK(sensor, 0);
+    const sensor_model_t *model = model_of(sensor);
+    *hw_id = model ? model->companion_hardware_id : 0;
+    *companion_type = model ? model->companion_type : COMPANION_UNKNOWN;
+    return FPC_SUCCESS;
+}
+
+static void select_variant(sensor_driver_t *sensor, int selected)
+{
+    state_t *state = state_of(sensor);
+    const sensor_model_t *model = model_of(sensor);
+    int variant = state->possible_variants[selected];
+    state->selected = selected;
+    sensor->connected_sensor->selected_hardware = descriptor_of(model, variant);
+    sensor->connected_sensor->product_configuration.friendly_name = model->names[variant];
+}
+
+int ConnectToSensor(sensor_driver_t *sensor, int32_t swing_detection, int32_t coating)
+{
+    CHECK(sensor, 0);
+    state_t *state = state_of(sensor);
+    const sensor_model_t *model = model_of(sensor);
+    if (model == NULL)
+    {
+        return FPC_SENSOR_MODEL_UNKNOWN;
+    }
+    if (swing_detection != FPC_AUTO_DETECT_SWING && swing_detection != model->swing_detection)
+    {
+        return FPC_DOES_NOT_SUPPORT_THIS_COMPANION_CHIP;
+    }
+    int count = 0;
+    for (int variant = 0; variant < model->variant_count; variant++)
+    {
+        if (coating == 0 || coating == model->coatings[variant])
+        {
+            state->possible_variants[count++] = variant;
+        }
+    }
+    if (count == 0)
+    {
+        return FPC_SENSOR_CONFIGURATION_DOES_NOT_EXIST;
+    }
+
+    fpc_sensor_t *connected = calloc(1, sizeof(fpc_sensor_t));
+    sensor_info_t info = { model->product_type, model->sensor_type, model->width, model->height };
+    connected->sensor_info = info;
+    connected->sensor_hardware_id = model->hardware_id;
+    connected->companion_hardware_id = model->companion_hardware_id;
+    connected->sensor_width = model->width;
+    connected->sensor_height = model->height;
+    connected->revision = model->revision;
+    connected->fab = 1;
+    connected->sensor_features.capture_mode = REVISION_1;
+    connected->sensor_features.otp_support = model->has_otp ? REVISION_1 : REVISION_NOT_SUPPORTED;
+    connected->spi_max_freq = model->spi_max_freq;
+    memset(connected->register_revisions, 0xFF, sizeof(connected->register_revisions));
+    for (int i = 0; i < REGISTER_COUNT; i++)
+    {
+        if (has_register(model, i))
+        {
+            connected->register_revisions[registers[i].address >> 1] = i == R_PXL_CTRL ? model->pxl_ctrl_revision : REVISION_1;
+        }
+    }
+    for (int i = 0; i < count; i++)
+    {
+        connected->possible_hardware[i] = descriptor_of(model, state->possible_variants[i]);
+    }
+    free(sensor->connected_sensor);
+    sensor->connected_sensor = connected;
+    sensor->swing_detection = swing_detection;
+    state->possible_count = count;
+    state->spi_frequency = model->spi_max_freq;
+    select_variant(sensor, 0);
+    LOG(sensor, "connected to sensor type %d with %d possible hardware", model->sensor_type, count);
+    return FPC_SUCCESS;
+}
+
+int GetPossibleHardwareCount(sensor_driver_t *sensor, uint32_t *possible_hardware_count)
+{
+    CHECK(sensor, 1);
+    *possible_hardware_count = (uint32_t)state_of(sensor)->possible_count;
+    return FPC_SUCCESS;
+}
+
+int GetPossibleHardware(sensor_driver_t *sensor, hw_descriptor_t *possible_hardware_descriptors,
+    hw_details_t *possible_hardware_details, uint32_t possible_hardware_count)
+{
+    CHECK(sensor, 1);
+    state_t *state = state_of(sensor);
+    if (possible_hardware_count > (uint32_t)state->possible_count)
+    {
+        return FPC_OUT_OF_BOUNDS;
+    }
+    for (uint32_t i = 0; i < possible_hardware_count; i++)
+    {
+        possible_hardware_descriptors[i] = descriptor_of(model_of(sensor), state->possible_variants[i]);
+        possible_hardware_details[i] = details_of(model_of(sensor), state->possible_variants[i]);
+    }
+    return FPC_SUCCESS;
+}
+
+/* Selects the first possible hardware that matches each field the caller gave a value. */
+int SetSelectedHardware(sensor_driver_t *sensor, const hw_descriptor_t *selected_hardware)
+{
+    CHECK(sensor, 1);
+    const hw_descriptor_t *wanted = selected_hardware;
+    for (int i = 0; i < state_of(sensor)->possible_count; i++)
+    {
+        hw_descriptor_t possible = sensor->connected_sensor->possible_hardware[i];
+        if ((!wanted->sensor_type || wanted->sensor_type == possible.sensor_type)
+            && (!wanted->companion_type || wanted->companion_type == possible.companion_type)
+            && (!wanted->coating || wanted->coating == possible.coating)
+            && (!wanted->sensor_hardware_id || wanted->sensor_hardware_id == possible.sensor_hardware_id)
+            && (!wanted->sensor_revision || wanted->sensor_revision == possible.sensor_revision))
+        {
+            select_variant(sensor, i);
+            LOG(sensor, "selected hardware with coating %d", possible.coating);
+            return FPC_SUCCESS;
+        }
+    }
+    return FPC_SENSOR_CONFIGURATION_DOES_NOT_EXIST;
+}
+
+int GetSelectedHardware(sensor_driver_t *sensor, hw_descriptor_t *selected_hardware_descriptor,
+    hw_details_t *selected_hardware_details)
+{
+    CHECK(sensor, 1);
+    state_t *state = state_of(sensor);
+    *selected_hardware_descriptor = sensor->connected_sensor->selected_hardware;
+    *selected_hardware_details = details_of(model_of(sensor), state->possible_variants[state->selected]);
+    return FPC_SUCCESS;
+}
+
+int IsAnalogSamplingSupported(sensor_driver_t *sensor, uint8_t *is_supported)
+{
+    CHECK(sensor, 1);
+    *is_supported = (uint8_t)model_of(sensor)->has_analog;
+    return FPC_SUCCESS;
+}
+
+/* Resets and clock */
+
+static int reset(sensor_driver_t *sensor, const char *function)
+{
+    CHECK(sensor, 0);
+    reset_registers(state_of(sensor), state_of(sensor)->adapter);
+    log_line(sensor, function, __LINE__, "registers restored to their defaults");
+    return FPC_SUCCESS;
+}
+
+int HardwareReset(sensor_driver_t *sensor)
+{
+    return reset(sensor, __func__);
+}
+
+int SoftwareReset(sensor_driver_t *sensor)
+{
+    return reset(sensor, __func__);
+}
+
+int RestartSensor(sensor_driver_t *sensor)
+{
+    return reset(sensor, __func__);
+}
+
+int SetSpiFrequency(sensor_driver_t *sensor, uint32_t clock)
+{
+    CHECK(sensor, 1);
+    if (clock == 0 || clock > sensor->connected_sensor->spi_max_freq)
+    {
+        return FPC_OUT_OF_BOUNDS;
+    }
+    state_of(sensor)->spi_frequency = clock;
+    LOG(sensor, "SPI clock set to %u Hz", clock);
+    return FPC_SUCCESS;
+}
+
+/* An FpcSpiSpeed selector divides the 30 MHz base clock by the selector plus one. */
+int SetSpiSpeed(sensor_driver_t *sensor, int32_t clock)
+{
+    if (clock < 0 || clock > 0x25)
+    {
+        return FPC_OUT_OF_BOUNDS;
+    }
+    return SetSpiFrequency(sensor, 30000000u / (uint32_t)(clock + 1));
+}
+
+int CalibrateClock(sensor_driver_t *sensor)
+{
+    CHECK(sensor, 1);
+    LOG(sensor, "clock calibrated at %u Hz", state_of(sensor)->spi_frequency);
+    return FPC_SUCCESS;
+}
+
+/* Sensor data */
+
+int GetSensorSize(int32_t sensor_type, uint32_t *sensor_width, uint32_t *sensor_height)
+{
+    const sensor_model_t *model = find_model(sensor_type, -1);
+    if (model == NULL)
+    {
+        return FPC_SENSOR_MODEL_UNKNOWN;
+    }
+    *sensor_width = model->width;
+    *sensor_height = model->height;
+    return FPC_SUCCESS;
+}
+
+int GetSensorInfoForProduct(int32_t product, sensor_info_t *sensor_info)
+{
+    const sensor_model_t *model = find_model(-1, product);
+    if (model == NULL)
+    {
+        return FPC_SENSOR_CONFIGURATION_DOES_NOT_EXIST;
+    }
+    sensor_info_t info = { model->product_type, model->sensor_type, model->width, model->height };
+    *sensor_info = info;
+    return FPC_SUCCESS;
+}
+
+/* Filled by the register, imaging and OTP parts of the stand-in. */
+
+#define NOT_IMPLEMENTED(name, ...) int name(__VA_ARGS__) { return FPC_NOT_IMPLEMENTED; }
+
+NOT_IMPLEMENTED(WriteReadRegister, sensor_driver_t *sensor, const uint8_t *reg, int reg_size, uint8_t *r_data, int r_data_size)
+NOT_IMPLEMENTED(ReadIrq, sensor_driver_t *sensor, uint8_t *irq)
+NOT_IMPLEMENTED(SetCheckerboardVector, sensor_driver_t *sensor, uint8_t inverted_checkerboard)
+NOT_IMPLEMENTED(SetCheckerboardVectorForActiveCurrent, sensor_driver_t *sensor, uint8_t inverted_checkerboard)
+NOT_IMPLEMENTED(SetAdcShiftGain, sensor_driver_t *sensor, uint8_t shift, uint8_t gain)
+NOT_IMPLEMENTED(GetAdcShiftGain, sensor_driver_t *sensor, uint8_t *shift, uint8_t *gain)
+NOT_IMPLEMENTED(SetCaptureMode, sensor_driver_t *sensor, int32_t sampling_mode, int32_t down_sampling)
+NOT_IMPLEMENTED(SetImageType, sensor_driver_t *sensor, int32_t image_type)
+NOT_IMPLEMENTED(SetPxlCtrl, sensor_driver_t *sensor, pxl_ctrl_t pxl_ctrl)
+NOT_IMPLEMENTED(GetPxlCtrl, sensor_driver_t *sensor, pxl_ctrl_t *pxl_ctrl)
+NOT_IMPLEMENTED(ApplyPixelCalibrationProfile, sensor_driver_t *sensor, int32_t calibration_profile)
+NOT_IMPLEMENTED(SetPixelCalibrationVectors, sensor_driver_t *sensor)
+NOT_IMPLEMENTED(ReadAnalogSample, sensor_driver_t *sensor, uint32_t input_index, uint8_t *value)
+NOT_IMPLEMENTED(GetRegisterDumpMaxLength, sensor_driver_t *sensor, uint32_t *register_dump_max_length)
+NOT_IMPLEMENTED(DumpRegisters, sensor_driver_t *sensor, uint8_t *register_dump, uint32_t register_dump_max_length, uint32_t *register_dump_length)
+NOT_IMPLEMENTED(DumpChangedRegisters, sensor_driver_t *sensor, const uint8_t *first_register_dump, uint32_t first_register_dump_length, uint8_t *changed_register_dump, uint32_t changed_register_dump_max_length, uint32_t *changed_register_dump_length)
+NOT_IMPLEMENTED(DiffRegisterDumps, const uint8_t *first_register_dump, uint32_t first_register_dump_length, const uint8_t *second_register_dump, uint32_t second_register_dump_length, uint8_t *changed_register_dump, uint32_t changed_register_dump_max_length, uint32_t *changed_register_dump_length)
+NOT_IMPLEMENTED(CaptureSingleFrame, sensor_driver_t *sensor, void *img)
+NOT_IMPLEMENTED(WaitAndCaptureImage, sensor_driver_t *sensor, void *fpc_image, uint8_t *abort, uint32_t time_out_milliseconds)
+NOT_IMPLEMENTED(WaitForFingerDetect, sensor_driver_t *sensor, int32_t requested_area, uint8_t *aborted, uint16_t *finger_present_status, uint32_t time_out_milliseconds)
+NOT_IMPLEMENTED(IsFingerDetectZonesCovered, sensor_driver_t *sensor, uint32_t number_of_zones, uint8_t *result)
+NOT_IMPLEMENTED(AnalogFingerDetectCalibration, sensor_driver_t *sensor, void *calibration_values, void *reference)
+NOT_IMPLEMENTED(WaitForAnalogFingerDetect, sensor_driver_t *sensor, uint8_t *abort, void *finger_detect_calibration_values, uint16_t *fngr_present_status)
+NOT_IMPLEMENTED(RotateImageClockWise, void *fpc_image)
+NOT_IMPLEMENTED(DestroyFpcImage, void *fpc_image)
+NOT_IMPLEMENTED(GetSensorId, sensor_driver_t *sensor, char *id_buffer, uint32_t *id_buffer_size)
+NOT_IMPLEMENTED(ReadOtp, sensor_driver_t *sensor, void *info)
+NOT_IMPLEMENTED(WriteOtpWaferSectionV1, sensor_driver_t *sensor, const void *section)
+NOT_IMPLEMENTED(WriteOtpWaferSectionV2, sensor_driver_t *sensor, const void *section)
+NOT_IMPLEMENTED(WriteOtpWaferSectionV63, sensor_driver_t *sensor)
+NOT_IMPLEMENTED(WriteOtpPackageSectionV1, sensor_driver_t *sensor, const void *section)
+NOT_IMPLEMENTED(WriteOtpPackageSectionV2, sensor_driver_t *sensor, const void *section)
+NOT_IMPLEMENTED(WriteOtpPackageSectionV3, sensor_driver_t *sensor, const void *section)
+NOT_IMPLEMENTED(WriteOtpModuleSectionV1, sensor_driver_t *sensor, const void *section)
+NOT_IMPLEMENTED(WriteOtpModuleSectionV2, sensor_driver_t *sensor, const void *section)
+NOT_IMPLEMENTED(WriteOtpVendorSection, sensor_driver_t *sensor, const void *section)
+NOT_IMPLEMENTED(DecodeOtpWaferSection, const void *info, void *wafer)
+NOT_IMPLEMENTED(DecodeOtpPackageSectionV1, const void *info, void *package)
+NOT_IMPLEMENTED(DecodeOtpPackageSectionV2, const void *info, void *package)
+NOT_IMPLEMENTED(DecodeOtpPackageSectionV3, const void *info, void *package)
+NOT_IMPLEMENTED(DecodeOtpModuleSectionV1, const void *info, void *module)
+NOT_IMPLEMENTED(DecodeOtpModuleSectionV2, const void *info, void *module)
+
+void *CreateFpcImage(uint32_t width, uint32_t height)
+{
+    (void)width;
+    (void)height;
+    return NULL;
+}

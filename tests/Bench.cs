@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using Logger;
+using SensorApiNet.Enums;
+using SensorApiNet.Exception;
+using Xunit;
+
+namespace SensorApiNet.Tests
+{
+    /// <summary>
+    /// The stand-in's bench, and SensorApi instances built on it as a caller builds them.
+    /// </summary>
+    internal static class Bench
+    {
+        public const string SerialA = "FT1A0001";
+        public const string SerialB = "FT1B0002";
+        public const string SerialC = "FT1C0003";
+        public const byte FingerRegister = 0xD0;
+
+        /// <summary>
+        /// The log of the first SensorApi, which the native log without a device handle reaches.
+        /// </summary>
+        public static readonly RecordingLog GlobalLog = new RecordingLog();
+
+        static Bench()
+        {
+            new SensorApi(new SensorApiNativeDesktop(), new CompanionChipConverter(), GlobalLog);
+        }
+
+        public static SensorApi Create(ILog log = null)
+        {
+            return new SensorApi(new SensorApiNativeDesktop(), new CompanionChipConverter(), log ?? new RecordingLog());
+        }
+
+        public static SensorApi Connect(string serialNumber)
+        {
+            var sensorApi = Create();
+            sensorApi.OpenDevice(serialNumber);
+            sensorApi.ConnectToSensor();
+            return sensorApi;
+        }
+
+        public static FpcStatus StatusOf(Action action)
+        {
+            return Assert.Throws<SensorApiException>(action).Status;
+        }
+    }
+
+    internal class RecordingLog : ILog
+    {
+        public ConcurrentQueue<string> Lines { get; } = new ConcurrentQueue<string>();
+
+        public bool Contains(string text)
+        {
+            return Lines.Any(line => line.Contains(text));
+        }
+
+        public void Debug(string message, string source) => Lines.Enqueue($"DEBUG {source}: {message}");
+        public void Info(string message, string source) => Lines.Enqueue($"INFO {source}: {message}");
+        public void Warn(string message, string source) => Lines.Enqueue($"WARN {source}: {message}");
+        public void Error(string message, string source) => Lines.Enqueue($"ERROR {source}: {message}");
+        public void Fatal(string message, string source) => Lines.Enqueue($"FATAL {source}: {message}");
+    }
+}
