@@ -1,3 +1,4 @@
+using System;
 using FpcCCore;
 using FpcCCore.Hardware;
 using SensorApiNet.Enums;
@@ -79,9 +80,12 @@ namespace SensorApiNet.Tests
         public void ResetsAndClock()
         {
             var sensor1 = Bench.Connect(Bench.SerialA);
-            sensor1.HardwareReset();
-            sensor1.SoftwareReset();
-            sensor1.RestartSensor();
+            foreach (var reset in new Action[] { sensor1.HardwareReset, sensor1.SoftwareReset, sensor1.RestartSensor })
+            {
+                sensor1.SetAdcShiftGain(3, 7);
+                reset();
+                Assert.Equal(new byte[] { 0, 4 }, sensor1.ReadRegister(0xA0, 2));
+            }
             sensor1.SetSpiSpeed(FpcSpiSpeed.FPC_SPI_CLK_30_MHZ);
             sensor1.SetSpiFrequency(30000000);
             sensor1.CalibrateClock();

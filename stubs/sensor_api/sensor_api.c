@@ -8,8 +8,8 @@
  * state. Its exported functions are those that SensorApiNet's DllImports name, with their
  * signatures; the structs are laid out as the C# structs they mirror.
  *
- * The finger is register 0xD0 (one byte): each set bit is one covered zone of the sensor, so
- * a caller puts a finger on the sensor by writing that register.
+ * The finger is register 0xD0 (one byte): each of its 8 bits is one zone of the sensor, set
+ * while a finger covers it, so a caller puts a finger on the sensor by writing that register.
  */
 #include <stdarg.h>
 #include <stdint.h>
@@ -18,6 +18,7 @@
 #include <string.h>
 
 #define FINGER_REGISTER 0xD0
+#define ZONE_COUNT 8
 #define ADAPTER_COUNT 3
 #define MAX_VARIANTS 8
 
@@ -32,7 +33,13 @@ enum
     FPC_VALUE_IS_NULL = 0x0E,
     FPC_SENSOR_CONFIGURATION_DOES_NOT_EXIST = 0x10,
     FPC_DOES_NOT_SUPPORT_THIS_COMPANION_CHIP = 0x11,
+    FPC_IMAGE_TYPE_NOT_SUPPORTED = 0x12,
     FPC_NOT_IMPLEMENTED = 0x19,
+    FPC_NOT_SUPPORTED = 0x24,
+    FPC_PIXEL_SETTING_NOT_FOUND_IN_TABLE = 0x38,
+    FPC_NO_PIXEL_CALIBRATION_VECTORS_DEFINED = 0x3A,
+    FPC_REGISTER_IS_NOT_READABLE = 0x3B,
+    FPC_REGISTER_IS_NOT_WRITABLE = 0x3C,
     FPC_OUT_OF_BOUNDS = 0x3D,
     FPC_SENSORSTRUCT_NOT_CONNECTED = 69,
     FPC_DEVICE_ALREADY_OPEN = 70
@@ -237,11 +244,11 @@ static const adapter_t adapters[ADAPTER_COUNT] =
     { { "FT1C0003", "Sensor adapter C", 8, 0x1013 }, NULL }
 };
 
-/* The register file: a register that a sensor lacks is absent from its file. */
+/* The register file, in address order: a register that a sensor lacks is absent from its file. */
 
 enum { READABLE = 1, WRITABLE = 2 };
-enum { R_IRQ, R_HWID, R_ADC, R_CAPTURE_MODE, R_IMAGE_TYPE, R_PXL_CTRL, R_CHECKERBOARD,
-    R_ANALOG_FINGER_DETECT, R_PIXEL_CALIBRATION, R_FINGER, REGISTER_COUNT };
+enum { R_IRQ, R_ADC, R_CAPTURE_MODE, R_IMAGE_TYPE, R_PXL_CTRL, R_CHECKERBOARD,
+    R_ANALOG_FINGER_DETECT, R_PIXEL_CALIBRATION, R_FINGER, R_HWID, REGISTER_COUNT };
 
 typedef struct
 {
@@ -255,7 +262,6 @@ typedef struct
 static const sensor_register_t registers[REGISTER_COUNT] =
 {
     [R_IRQ] = { 0x18, 1, READABLE | WRITABLE, 0, { 0 } },
-    [R_HWID] = { 0xFC, 2, READABLE, 0, { 0 } }, /* the sensor's hardware id, high byte first */
     [R_ADC] = { 0xA0, 2, READABLE | WRITABLE, 0, { 0, 4 } }, /* shift, gain */
     [R_CAPTURE_MODE] = { 0xA4, 2, READABLE | WRITABLE, 0, { 0, 1 } }, /* sampling mode, down sampling */
     [R_IMAGE_TYPE] = { 0xA6, 1, READABLE | WRITABLE, 0, { 1 } },
@@ -263,7 +269,8 @@ static const sensor_register_t registers[REGISTER_COUNT] =
     [R_CHECKERBOARD] = { 0xAA, 2, READABLE | WRITABLE, 0, { 0, 0 } }, /* normal, active current */
     [R_ANALOG_FINGER_DETECT] = { 172, 4, READABLE | WRITABLE, 1, { 0 } }, /* plates 3 to 0 */
     [R_PIXEL_CALIBRATION] = { 0xAE, 2, READABLE | WRITABLE, 0, { 0xFF, 0 } }, /* profile, vectors set */
-    [R_FINGER] = { FINGER_REGISTER, 1, READABLE | WRITABLE, 0, { 0 } }
+    [R_FINGER] = { FINGER_REGISTER, 1, READABLE | WRITABLE, 0, { 0 } },
+    [R_HWID] = { 0xFC, 2, READABLE, 0, { 0 } } /* the sensor's hardware id, high byte first */
 };
 
 /* The simulated state behind device_handle.comm_handle */
@@ -752,27 +759,275 @@ int GetSensorInfoForProduct(int32_t product, sensor_info_t *sensor_info)
     return FPC_SUCCESS;
 }
 
-/* Filled by the register, imaging and OTP parts of the stand-in. */
+/* Registers */
+
+/* The index of the register at an address in the sensor's file, or -1 where it has none. */
+static int find_register(const sensor_model_t *model, uint8_t address)
+{
+    for (int i = 0; i < REGISTER_COUNT; i++)
+    {
+        if (registers[i].address == address && has_register(model, i))
+        {
+            return i;
+        }
+    }
+    return -1;
+}
+
+static uint8_t *value_of(sensor_driver_t *sensor, int index)
+{
+    return state_of(sensor)->values[state_of(sensor)->adapter][index];
+}
+
+/* Writes the bytes after the address in reg, then reads r_data_size bytes of that register. */
+int WriteReadRegister(sensor_driver_t *sensor, const uint8_t *reg, int reg_size, uint8_t *r_data, int r_data_size)
+{
+    CHECK(sensor, 1);
+    if (reg == NULL || reg_size < 1 || (r_data == NULL && r_data_size > 0))
+    {
+        return FPC_VALUE_IS_NULL;
+    }
+    int index = find_register(model_of(sensor), reg[0]);
+    int write_size = reg_size - 1;
+    if (write_size > 0 && (index < 0 || !(registers[index].access & WRITABLE)))
+    {
+        return FPC_REGISTER_IS_NOT_WRITABLE;
+    }
+    if (r_data_size > 0 && (index < 0 || !(registers[index].access & READABLE)))
+    {
+        return FPC_REGISTER_IS_NOT_READABLE;
+    }
+    if (index >= 0 && (write_size > registers[index].size || r_data_size > registers[index].size))
+    {
+        return FPC_OUT_OF_BOUNDS;
+    }
+    if (write_size > 0)
+    {
+        memcpy(value_of(sensor, index), reg + 1, (size_t)write_size);
+        LOG(sensor, "register 0x%02X written", reg[0]);
+    }
+    if (r_data_size > 0)
+    {
+        memcpy(r_data, value_of(sensor, index), (size_t)r_data_size);
+    }
+    return FPC_SUCCESS;
+}
+
+int ReadIrq(sensor_driver_t *sensor, uint8_t *irq)
+{
+    CHECK(sensor, 1);
+    *irq = value_of(sensor, R_IRQ)[0];
+    return FPC_SUCCESS;
+}
+
+/* Sets bytes of a register the way a setting call does, and logs it under the caller's name. */
+static int set_register(sensor_driver_t *sensor, int index, int offset, const uint8_t *bytes, int count, const char *function)
+{
+    CHECK(sensor, 1);
+    memcpy(value_of(sensor, index) + offset, bytes, (size_t)count);
+    log_line(sensor, function, __LINE__, "register 0x%02X set", registers[index].address);
+    return FPC_SUCCESS;
+}
+
+int SetAdcShiftGain(sensor_driver_t *sensor, uint8_t shift, uint8_t gain)
+{
+    uint8_t bytes[] = { shift, gain };
+    return set_register(sensor, R_ADC, 0, bytes, 2, __func__);
+}
+
+int GetAdcShiftGain(sensor_driver_t *sensor, uint8_t *shift, uint8_t *gain)
+{
+    CHECK(sensor, 1);
+    *shift = value_of(sensor, R_ADC)[0];
+    *gain = value_of(sensor, R_ADC)[1];
+    return FPC_SUCCESS;
+}
+
+int SetCaptureMode(sensor_driver_t *sensor, int32_t sampling_mode, int32_t down_sampling)
+{
+    uint8_t bytes[] = { (uint8_t)sampling_mode, (uint8_t)down_sampling };
+    return set_register(sensor, R_CAPTURE_MODE, 0, bytes, 2, __func__);
+}
+
+int SetImageType(sensor_driver_t *sensor, int32_t image_type)
+{
+    if (image_type < 1 || image_type > 5)
+    {
+        return FPC_IMAGE_TYPE_NOT_SUPPORTED;
+    }
+    uint8_t bytes[] = { (uint8_t)image_type };
+    return set_register(sensor, R_IMAGE_TYPE, 0, bytes, 1, __func__);
+}
+
+int SetPxlCtrl(sensor_driver_t *sensor, pxl_ctrl_t pxl_ctrl)
+{
+    return set_register(sensor, R_PXL_CTRL, 0, (const uint8_t *)&pxl_ctrl, sizeof(pxl_ctrl), __func__);
+}
+
+int GetPxlCtrl(sensor_driver_t *sensor, pxl_ctrl_t *pxl_ctrl)
+{
+    CHECK(sensor, 1);
+    memcpy(pxl_ctrl, value_of(sensor, R_PXL_CTRL), sizeof(*pxl_ctrl));
+    return FPC_SUCCESS;
+}
+
+/* The checkerboard register holds 1 for the normal vector and 2 for the inverted one. */
+int SetCheckerboardVector(sensor_driver_t *sensor, uint8_t inverted_checkerboard)
+{
+    uint8_t bytes[] = { inverted_checkerboard ? 2 : 1 };
+    return set_register(sensor, R_CHECKERBOARD, 0, bytes, 1, __func__);
+}
+
+int SetCheckerboardVectorForActiveCurrent(sensor_driver_t *sensor, uint8_t inverted_checkerboard)
+{
+    uint8_t bytes[] = { inverted_checkerboard ? 2 : 1 };
+    return set_register(sensor, R_CHECKERBOARD, 1, bytes, 1, __func__);
+}
+
+/* The table holds the profiles A to E. */
+int ApplyPixelCalibrationProfile(sensor_driver_t *sensor, int32_t calibration_profile)
+{
+    if (calibration_profile < 0 || calibration_profile > 4)
+    {
+        return FPC_PIXEL_SETTING_NOT_FOUND_IN_TABLE;
+    }
+    uint8_t bytes[] = { (uint8_t)calibration_profile, 0 };
+    return set_register(sensor, R_PIXEL_CALIBRATION, 0, bytes, 2, __func__);
+}
+
+int SetPixelCalibrationVectors(sensor_driver_t *sensor)
+{
+    CHECK(sensor, 1);
+    if (value_of(sensor, R_PIXEL_CALIBRATION)[0] == 0xFF)
+    {
+        return FPC_NO_PIXEL_CALIBRATION_VECTORS_DEFINED;
+    }
+    uint8_t bytes[] = { 1 };
+    return set_register(sensor, R_PIXEL_CALIBRATION, 1, bytes, 1, __func__);
+}
+
+/* Analog input i reads zone i of the finger. */
+int ReadAnalogSample(sensor_driver_t *sensor, uint32_t input_index, uint8_t *value)
+{
+    CHECK(sensor, 1);
+    if (!model_of(sensor)->has_analog)
+    {
+        return FPC_NOT_SUPPORTED;
+    }
+    if (input_index >= ZONE_COUNT)
+    {
+        return FPC_OUT_OF_BOUNDS;
+    }
+    *value = (value_of(sensor, R_FINGER)[0] >> input_index) & 1 ? 200 : 20;
+    return FPC_SUCCESS;
+}
+
+/* Register dumps: one record per readable register, a length byte (1 + size), the address, then
+   the value bytes. */
+
+static uint32_t dump_registers(sensor_driver_t *sensor, uint8_t *dump)
+{
+    uint32_t length = 0;
+    for (int i = 0; i < REGISTER_COUNT; i++)
+    {
+        if (has_register(model_of(sensor), i) && (registers[i].access & READABLE))
+        {
+            if (dump != NULL)
+            {
+                dump[length] = (uint8_t)(1 + registers[i].size);
+                dump[length + 1] = registers[i].address;
+                memcpy(dump + length + 2, value_of(sensor, i), registers[i].size);
+            }
+            length += 2u + registers[i].size;
+        }
+    }
+    return length;
+}
+
+/* The record of an address in a dump, or NULL where the dump has none or runs past its end. */
+static const uint8_t *find_record(const uint8_t *dump, uint32_t length, uint8_t address)
+{
+    for (uint32_t i = 0; i + 1 < length && i + 1 + dump[i] <= length; i += 1u + dump[i])
+    {
+        if (dump[i + 1] == address)
+        {
+            return dump + i;
+        }
+    }
+    return NULL;
+}
+
+/* The records of the second dump whose register is missing from the first or holds another value. */
+static int diff_dumps(const uint8_t *first, uint32_t first_length, const uint8_t *second, uint32_t second_length,
+    uint8_t *changed, uint32_t changed_max_length, uint32_t *changed_length)
+{
+    if ((first == NULL && first_length > 0) || second == NULL || changed == NULL || changed_length == NULL)
+    {
+        return FPC_VALUE_IS_NULL;
+    }
+    *changed_length = 0;
+    for (uint32_t i = 0; i < second_length; i += 1u + second[i])
+    {
+        uint32_t record_length = 1u + second[i];
+        if (second[i] == 0 || i + record_length > second_length)
+        {
+            return FPC_OUT_OF_BOUNDS;
+        }
+        const uint8_t *old = find_record(first, first_length, second[i + 1]);
+        if (old == NULL || memcmp(old, second + i, record_length) != 0)
+        {
+            if (*changed_length + record_length > changed_max_length)
+            {
+                return FPC_OUT_OF_BOUNDS;
+            }
+            memcpy(changed + *changed_length, second + i, record_length);
+            *changed_length += record_length;
+        }
+    }
+    return FPC_SUCCESS;
+}
+
+int GetRegisterDumpMaxLength(sensor_driver_t *sensor, uint32_t *register_dump_max_length)
+{
+    CHECK(sensor, 1);
+    *register_dump_max_length = dump_registers(sensor, NULL);
+    return FPC_SUCCESS;
+}
+
+int DumpRegisters(sensor_driver_t *sensor, uint8_t *register_dump, uint32_t register_dump_max_length,
+    uint32_t *register_dump_length)
+{
+    CHECK(sensor, 1);
+    if (register_dump_max_length < dump_registers(sensor, NULL))
+    {
+        return FPC_OUT_OF_BOUNDS;
+    }
+    *register_dump_length = dump_registers(sensor, register_dump);
+    return FPC_SUCCESS;
+}
+
+int DumpChangedRegisters(sensor_driver_t *sensor, const uint8_t *first_register_dump, uint32_t first_register_dump_length,
+    uint8_t *changed_register_dump, uint32_t changed_register_dump_max_length, uint32_t *changed_register_dump_length)
+{
+    CHECK(sensor, 1);
+    uint8_t current[REGISTER_COUNT * 10];
+    uint32_t current_length = dump_registers(sensor, current);
+    return diff_dumps(first_register_dump, first_register_dump_length, current, current_length,
+        changed_register_dump, changed_register_dump_max_length, changed_register_dump_length);
+}
+
+int DiffRegisterDumps(const uint8_t *first_register_dump, uint32_t first_register_dump_length,
+    const uint8_t *second_register_dump, uint32_t second_register_dump_length, uint8_t *changed_register_dump,
+    uint32_t changed_register_dump_max_length, uint32_t *changed_register_dump_length)
+{
+    return diff_dumps(first_register_dump, first_register_dump_length, second_register_dump, second_register_dump_length,
+        changed_register_dump, changed_register_dump_max_length, changed_register_dump_length);
+}
+
+/* Filled by the imaging and OTP parts of the stand-in. */
 
 #define NOT_IMPLEMENTED(name, ...) int name(__VA_ARGS__) { return FPC_NOT_IMPLEMENTED; }
 
-NOT_IMPLEMENTED(WriteReadRegister, sensor_driver_t *sensor, const uint8_t *reg, int reg_size, uint8_t *r_data, int r_data_size)
-NOT_IMPLEMENTED(ReadIrq, sensor_driver_t *sensor, uint8_t *irq)
-NOT_IMPLEMENTED(SetCheckerboardVector, sensor_driver_t *sensor, uint8_t inverted_checkerboard)
-NOT_IMPLEMENTED(SetCheckerboardVectorForActiveCurrent, sensor_driver_t *sensor, uint8_t inverted_checkerboard)
-NOT_IMPLEMENTED(SetAdcShiftGain, sensor_driver_t *sensor, uint8_t shift, uint8_t gain)
-NOT_IMPLEMENTED(GetAdcShiftGain, sensor_driver_t *sensor, uint8_t *shift, uint8_t *gain)
-NOT_IMPLEMENTED(SetCaptureMode, sensor_driver_t *sensor, int32_t sampling_mode, int32_t down_sampling)
-NOT_IMPLEMENTED(SetImageType, sensor_driver_t *sensor, int32_t image_type)
-NOT_IMPLEMENTED(SetPxlCtrl, sensor_driver_t *sensor, pxl_ctrl_t pxl_ctrl)
-NOT_IMPLEMENTED(GetPxlCtrl, sensor_driver_t *sensor, pxl_ctrl_t *pxl_ctrl)
-NOT_IMPLEMENTED(ApplyPixelCalibrationProfile, sensor_driver_t *sensor, int32_t calibration_profile)
-NOT_IMPLEMENTED(SetPixelCalibrationVectors, sensor_driver_t *sensor)
-NOT_IMPLEMENTED(ReadAnalogSample, sensor_driver_t *sensor, uint32_t input_index, uint8_t *value)
-NOT_IMPLEMENTED(GetRegisterDumpMaxLength, sensor_driver_t *sensor, uint32_t *register_dump_max_length)
-NOT_IMPLEMENTED(DumpRegisters, sensor_driver_t *sensor, uint8_t *register_dump, uint32_t register_dump_max_length, uint32_t *register_dump_length)
-NOT_IMPLEMENTED(DumpChangedRegisters, sensor_driver_t *sensor, const uint8_t *first_register_dump, uint32_t first_register_dump_length, uint8_t *changed_register_dump, uint32_t changed_register_dump_max_length, uint32_t *changed_register_dump_length)
-NOT_IMPLEMENTED(DiffRegisterDumps, const uint8_t *first_register_dump, uint32_t first_register_dump_length, const uint8_t *second_register_dump, uint32_t second_register_dump_length, uint8_t *changed_register_dump, uint32_t changed_register_dump_max_length, uint32_t *changed_register_dump_length)
 NOT_IMPLEMENTED(CaptureSingleFrame, sensor_driver_t *sensor, void *img)
 NOT_IMPLEMENTED(WaitAndCaptureImage, sensor_driver_t *sensor, void *fpc_image, uint8_t *abort, uint32_t time_out_milliseconds)
 NOT_IMPLEMENTED(WaitForFingerDetect, sensor_driver_t *sensor, int32_t requested_area, uint8_t *aborted, uint16_t *finger_present_status, uint32_t time_out_milliseconds)
