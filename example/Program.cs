@@ -3,13 +3,14 @@ using System.Linq;
 using Logger;
 using SensorApiNet.Enums;
 using SensorApiNet.Exception;
+using SensorApiNet.MetaData;
 using SensorApiNet.Model;
 
 namespace SensorApiNet.Example
 {
     /// <summary>
     /// Lists the adapters, opens the one whose serial number is given as the argument (else the
-    /// first), connects to its sensor and prints what describes it.
+    /// first), connects to its sensor, prints what describes it and captures one frame.
     /// </summary>
     public static class Program
     {
@@ -45,6 +46,9 @@ namespace SensorApiNet.Example
                     {
                         Console.WriteLine($"  {hardware.Details.Name}: coating {hardware.Descriptor.Coating}, {hardware.Details.Sensor.ImageWidth} x {hardware.Details.Sensor.ImageHeight}");
                     }
+
+                    var frame = sensorApi.CaptureSingleFrame(ImageMetaDataOption.Default);
+                    Console.WriteLine($"Frame: {frame.Width} x {frame.Height}, mean pixel value {frame.Pixels.Average(pixel => pixel):F1}");
                 }
                 finally
                 {

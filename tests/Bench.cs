@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Logger;
 using SensorApiNet.Enums;
 using SensorApiNet.Exception;
@@ -44,6 +46,26 @@ namespace SensorApiNet.Tests
         public static FpcStatus StatusOf(Action action)
         {
             return Assert.Throws<SensorApiException>(action).Status;
+        }
+
+        public static void PutFinger(SensorApi sensorApi, byte zones)
+        {
+            sensorApi.WriteRegister(new byte[] { FingerRegister, zones });
+        }
+
+        /// <summary>
+        /// Aborts a wait that runs on another thread until it ends, as the wait clears its abort
+        /// flag when it starts, and gives the status it failed with.
+        /// </summary>
+        public static FpcStatus AbortedStatus(Action wait, Action abort)
+        {
+            var task = Task.Run(wait);
+            for (var i = 0; i < 500 && !task.IsCompleted; i++)
+            {
+                abort();
+                Thread.Sleep(10);
+            }
+            return Assert.Throws<SensorApiException>(() => task.GetAwaiter().GetResult()).Status;
         }
     }
 

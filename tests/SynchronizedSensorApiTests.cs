@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using SensorApiNet.Enums;
 using SensorApiNet.Interface;
 using Xunit;
 
@@ -24,6 +25,14 @@ namespace SensorApiNet.Tests
                 }
             });
             sensorApi.Close();
+        }
+
+        [Fact]
+        public void AbortReachesAWaitThatHoldsTheLock()
+        {
+            ISensorApi sensorApi = new SynchronizedSensorApi(Bench.Connect(Bench.SerialA));
+
+            Assert.Equal(FpcStatus.FPC_ABORTED, Bench.AbortedStatus(() => sensorApi.WaitForFingerDetect(1), sensorApi.AbortWaitForFingerDetect));
         }
     }
 }

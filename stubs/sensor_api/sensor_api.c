@@ -16,6 +16,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <time.h>
 
 #define FINGER_REGISTER 0xD0
 #define ZONE_COUNT 8
@@ -26,6 +27,9 @@
 enum
 {
     FPC_SUCCESS = 0x00,
+    FPC_ABORTED = 0x03,
+    FPC_MALLOC_FAIL = 0x04,
+    FPC_IMAGE_IS_NULL = 0x05,
     FPC_SENSORSTRUCT_IS_NULL = 0x06,
     FPC_SENSOR_MODEL_UNKNOWN = 0x07,
     FPC_DEVICE_NOT_FOUND = 0x0C,
@@ -36,6 +40,8 @@ enum
     FPC_IMAGE_TYPE_NOT_SUPPORTED = 0x12,
     FPC_NOT_IMPLEMENTED = 0x19,
     FPC_NOT_SUPPORTED = 0x24,
+    FPC_REQUESTED_AREA_SIZE_IS_INCORRECT = 0x25,
+    FPC_FINGERDETECT_TIMEOUT = 0x34,
     FPC_PIXEL_SETTING_NOT_FOUND_IN_TABLE = 0x38,
     FPC_NO_PIXEL_CALIBRATION_VECTORS_DEFINED = 0x3A,
     FPC_REGISTER_IS_NOT_READABLE = 0x3B,
@@ -51,6 +57,10 @@ enum { FPC_AUTO_DETECT_SWING = 0, FPC_FORCE_TX = 1, FPC_FORCE_SWING = 2 };
 enum { SENSOR_TYPE_INVALID = 1 };
 enum { COMPANION_UNKNOWN = 0, COMPANION_CS50 = 2, COMPANION_FTR = 3 };
 enum { REVISION_1 = 0x00, REVISION_2 = 0x01, REVISION_NOT_SUPPORTED = 0xFF };
+enum { SAPI_IMAGE_NORMAL = 1, SAPI_IMAGE_TEST_CHESS, SAPI_IMAGE_TEST_CHESS_INV, SAPI_IMAGE_TEST_WHITE, SAPI_IMAGE_TEST_BLACK };
+
+/* Bits of the interrupt register */
+enum { IRQ_FINGER_DOWN = 0x01, IRQ_IMAGE_READY = 0x20 };
 
 typedef void (*log_callback_t)(void *device_handle, const char *message, int32_t log_level,
     const char *function_name, const char *file, uint32_t line);
@@ -63,6 +73,30 @@ typedef struct
     int32_t type;
     uint32_t location_id;
 } fpc_device_t;
+
+/* FpcCCore.FpcImage */
+typedef struct
+{
+    uint32_t width;
+    uint32_t height;
+    uint8_t *pixels;
+} fpc_image_t;
+
+/* Structs.AnalogFingerCalibration */
+typedef struct
+{
+    uint8_t plate[4]; /* plates 3 to 0 */
+} analog_calibration_t;
+
+/* Structs.AnalogFingerFinalReference */
+typedef struct
+{
+    struct
+    {
+        uint8_t enabled;
+        uint8_t threshold;
+    } plate[4]; /* plates 3 to 0 */
+} analog_reference_t;
 
 /* Structs.SapiGpioSetup_t */
 typedef struct
@@ -1024,18 +1058,241 @@ int DiffRegisterDumps(const uint8_t *first_register_dump, uint32_t first_registe
         changed_register_dump, changed_register_dump_max_length, changed_register_dump_length);
 }
 
-/* Filled by the imaging and OTP parts of the stand-in. */
+/* Images */
+
+fpc_image_t *CreateFpcImage(uint32_t width, uint32_t height)
+{
+    fpc_image_t *image = calloc(1, sizeof(fpc_image_t));
+    if (image != NULL)
+    {
+        image->width = width;
+        image->height = height;
+        image->pixels = calloc((size_t)width * height, 1);
+        if (image->pixels == NULL)
+        {
+            free(image);
+            return NULL;
+        }
+    }
+    return image;
+}
+
+int DestroyFpcImage(fpc_image_t *fpc_image)
+{
+    if (fpc_image == NULL)
+    {
+        return FPC_IMAGE_IS_NULL;
+    }
+    free(fpc_image->pixels);
+    free(fpc_image);
+    return FPC_SUCCESS;
+}
+
+int RotateImageClockWise(fpc_image_t *fpc_image)
+{
+    if (fpc_image == NULL)
+    {
+        return FPC_IMAGE_IS_NULL;
+    }
+    uint32_t width = fpc_image->width;
+    uint32_t height = fpc_image->height;
+    uint8_t *rotated = malloc((size_t)width * height);
+    if (rotated == NULL)
+    {
+        return FPC_MALLOC_FAIL;
+    }
+    for (uint32_t y = 0; y < height; y++)
+    {
+        for (uint32_t x = 0; x < width; x++)
+        {
+            rotated[x * height + (height - 1 - y)] = fpc_image->pixels[y * width + x];
+        }
+    }
+    free(fpc_image->pixels);
+    fpc_image->pixels = rotated;
+    fpc_image->width = height;
+    fpc_image->height = width;
+    return FPC_SUCCESS;
+}
+
+/* Fills the image from the image type and the finger, then applies ADC shift and gain, pixel gain
+   and DAC offset; with the default settings (shift 0, gain 4, pixel gain 8) a pixel keeps its
+   value. The finger's zones lie in two rows of four over the image. */
+static void capture(sensor_driver_t *sensor, fpc_image_t *image)
+{
+    const uint8_t *adc = value_of(sensor, R_ADC);
+    const uint8_t *pxl_ctrl = value_of(sensor, R_PXL_CTRL);
+    uint8_t image_type = value_of(sensor, R_IMAGE_TYPE)[0];
+    uint8_t finger = value_of(sensor, R_FINGER)[0];
+    for (uint32_t y = 0; y < image->height; y++)
+    {
+        for (uint32_t x = 0; x < image->width; x++)
+        {
+            int chess = (x + y) % 2 ? 255 : 0;
+            int zone = (int)(y * 2 / image->height * 4 + x * 4 / image->width);
+            int value = image_type == SAPI_IMAGE_TEST_CHESS ? chess
+                : image_type == SAPI_IMAGE_TEST_CHESS_INV ? 255 - chess
+                : image_type == SAPI_IMAGE_TEST_WHITE ? 255
+                : image_type == SAPI_IMAGE_TEST_BLACK ? 0
+                : (finger >> zone) & 1 ? ((x + y) / 3 % 2 ? 60 : 180) /* ridges */
+                : 230; /* background */
+            value = (value * adc[1] * pxl_ctrl[2] / 32) >> (adc[0] < 8 ? adc[0] : 8);
+            value -= pxl_ctrl[0] ? pxl_ctrl[1] : 0;
+            image->pixels[y * image->width + x] = (uint8_t)(value < 0 ? 0 : value > 255 ? 255 : value);
+        }
+    }
+    value_of(sensor, R_IRQ)[0] |= IRQ_IMAGE_READY;
+}
+
+int CaptureSingleFrame(sensor_driver_t *sensor, fpc_image_t *img)
+{
+    CHECK(sensor, 1);
+    if (img == NULL)
+    {
+        return FPC_IMAGE_IS_NULL;
+    }
+    capture(sensor, img);
+    LOG(sensor, "captured %u x %u", img->width, img->height);
+    return FPC_SUCCESS;
+}
+
+/* The finger */
+
+static int covered_zones(sensor_driver_t *sensor)
+{
+    return __builtin_popcount(*(volatile uint8_t *)value_of(sensor, R_FINGER));
+}
+
+/* The analog reading of plate p, which lies over zones 2p and 2p + 1. */
+static int plate_reading(sensor_driver_t *sensor, int plate)
+{
+    uint8_t finger = *(volatile uint8_t *)value_of(sensor, R_FINGER);
+    return (((finger >> (2 * plate)) & 1 ? 200 : 20) + ((finger >> (2 * plate + 1)) & 1 ? 200 : 20)) / 2;
+}
+
+/* The plates whose reading lies above their calibration value plus the detect margin. */
+static int detected_plates(sensor_driver_t *sensor, const analog_calibration_t *calibration)
+{
+    int plates = 0;
+    for (int plate = 0; plate < 4; plate++)
+    {
+        if (plate_reading(sensor, plate) > calibration->plate[3 - plate] + 60)
+        {
+            plates |= 1 << plate;
+        }
+    }
+    return plates;
+}
+
+/* Polls the finger and the abort flag every millisecond until at least zones zones are covered,
+   or, with a calibration, until a plate detects the finger; a timeout of 0 never passes. */
+static int wait_for_finger(sensor_driver_t *sensor, int zones, const analog_calibration_t *calibration,
+    const uint8_t *abort, uint32_t time_out_milliseconds)
+{
+    struct timespec start, now, pause = { 0, 1000000 };
+    clock_gettime(CLOCK_MONOTONIC, &start);
+    while (calibration ? detected_plates(sensor, calibration) == 0 : covered_zones(sensor) < zones)
+    {
+        if (abort != NULL && *(volatile const uint8_t *)abort)
+        {
+            return FPC_ABORTED;
+        }
+        clock_gettime(CLOCK_MONOTONIC, &now);
+        if (time_out_milliseconds != 0
+            && (now.tv_sec - start.tv_sec) * 1000 + (now.tv_nsec - start.tv_nsec) / 1000000 >= time_out_milliseconds)
+        {
+            return FPC_FINGERDETECT_TIMEOUT;
+        }
+        nanosleep(&pause, NULL);
+    }
+    value_of(sensor, R_IRQ)[0] |= IRQ_FINGER_DOWN;
+    return FPC_SUCCESS;
+}
+
+int IsFingerDetectZonesCovered(sensor_driver_t *sensor, uint32_t number_of_zones, uint8_t *result)
+{
+    CHECK(sensor, 1);
+    if (number_of_zones > ZONE_COUNT)
+    {
+        return FPC_OUT_OF_BOUNDS;
+    }
+    *result = covered_zones(sensor) >= (int)number_of_zones;
+    return FPC_SUCCESS;
+}
+
+int WaitForFingerDetect(sensor_driver_t *sensor, int32_t requested_area, const uint8_t *aborted,
+    uint16_t *finger_present_status, uint32_t time_out_milliseconds)
+{
+    CHECK(sensor, 1);
+    if (requested_area < 1 || requested_area > ZONE_COUNT)
+    {
+        return FPC_REQUESTED_AREA_SIZE_IS_INCORRECT;
+    }
+    int status = wait_for_finger(sensor, requested_area, NULL, aborted, time_out_milliseconds);
+    if (status == FPC_SUCCESS)
+    {
+        *finger_present_status = value_of(sensor, R_FINGER)[0];
+        LOG(sensor, "finger detected on zones 0x%02X", *finger_present_status);
+    }
+    return status;
+}
+
+int WaitAndCaptureImage(sensor_driver_t *sensor, fpc_image_t *fpc_image, const uint8_t *abort, uint32_t time_out_milliseconds)
+{
+    CHECK(sensor, 1);
+    if (fpc_image == NULL)
+    {
+        return FPC_IMAGE_IS_NULL;
+    }
+    int status = wait_for_finger(sensor, 1, NULL, abort, time_out_milliseconds);
+    if (status == FPC_SUCCESS)
+    {
+        capture(sensor, fpc_image);
+        LOG(sensor, "finger detected, captured %u x %u", fpc_image->width, fpc_image->height);
+    }
+    return status;
+}
+
+/* Calibrates each plate to its reading now, and keeps the calibration in register 172. */
+int AnalogFingerDetectCalibration(sensor_driver_t *sensor, analog_calibration_t *calibration_values,
+    analog_reference_t *reference)
+{
+    CHECK(sensor, 1);
+    if (!model_of(sensor)->has_analog)
+    {
+        return FPC_NOT_SUPPORTED;
+    }
+    for (int plate = 0; plate < 4; plate++)
+    {
+        int reading = plate_reading(sensor, plate);
+        calibration_values->plate[3 - plate] = (uint8_t)reading;
+        reference->plate[3 - plate].enabled = 1;
+        reference->plate[3 - plate].threshold = (uint8_t)(reading + 60 > 255 ? 255 : reading + 60);
+    }
+    return set_register(sensor, R_ANALOG_FINGER_DETECT, 0, calibration_values->plate, 4, __func__);
+}
+
+int WaitForAnalogFingerDetect(sensor_driver_t *sensor, const uint8_t *abort,
+    const analog_calibration_t *finger_detect_calibration_values, uint16_t *fngr_present_status)
+{
+    CHECK(sensor, 1);
+    if (!model_of(sensor)->has_analog)
+    {
+        return FPC_NOT_SUPPORTED;
+    }
+    int status = wait_for_finger(sensor, 0, finger_detect_calibration_values, abort, 0);
+    if (status == FPC_SUCCESS)
+    {
+        *fngr_present_status = (uint16_t)detected_plates(sensor, finger_detect_calibration_values);
+        LOG(sensor, "finger detected on plates 0x%X", *fngr_present_status);
+    }
+    return status;
+}
+
+/* Filled by the OTP part of the stand-in. */
 
 #define NOT_IMPLEMENTED(name, ...) int name(__VA_ARGS__) { return FPC_NOT_IMPLEMENTED; }
 
-NOT_IMPLEMENTED(CaptureSingleFrame, sensor_driver_t *sensor, void *img)
-NOT_IMPLEMENTED(WaitAndCaptureImage, sensor_driver_t *sensor, void *fpc_image, uint8_t *abort, uint32_t time_out_milliseconds)
-NOT_IMPLEMENTED(WaitForFingerDetect, sensor_driver_t *sensor, int32_t requested_area, uint8_t *aborted, uint16_t *finger_present_status, uint32_t time_out_milliseconds)
-NOT_IMPLEMENTED(IsFingerDetectZonesCovered, sensor_driver_t *sensor, uint32_t number_of_zones, uint8_t *result)
-NOT_IMPLEMENTED(AnalogFingerDetectCalibration, sensor_driver_t *sensor, void *calibration_values, void *reference)
-NOT_IMPLEMENTED(WaitForAnalogFingerDetect, sensor_driver_t *sensor, uint8_t *abort, void *finger_detect_calibration_values, uint16_t *fngr_present_status)
-NOT_IMPLEMENTED(RotateImageClockWise, void *fpc_image)
-NOT_IMPLEMENTED(DestroyFpcImage, void *fpc_image)
 NOT_IMPLEMENTED(GetSensorId, sensor_driver_t *sensor, char *id_buffer, uint32_t *id_buffer_size)
 NOT_IMPLEMENTED(ReadOtp, sensor_driver_t *sensor, void *info)
 NOT_IMPLEMENTED(WriteOtpWaferSectionV1, sensor_driver_t *sensor, const void *section)
@@ -1053,10 +1310,3 @@ NOT_IMPLEMENTED(DecodeOtpPackageSectionV2, const void *info, void *package)
 NOT_IMPLEMENTED(DecodeOtpPackageSectionV3, const void *info, void *package)
 NOT_IMPLEMENTED(DecodeOtpModuleSectionV1, const void *info, void *module)
 NOT_IMPLEMENTED(DecodeOtpModuleSectionV2, const void *info, void *module)
-
-void *CreateFpcImage(uint32_t width, uint32_t height)
-{
-    (void)width;
-    (void)height;
-    return NULL;
-}
