@@ -12,6 +12,7 @@
  * while a finger covers it, so a caller puts a finger on the sensor by writing that register.
  */
 #include <stdarg.h>
+#include <stddef.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -22,6 +23,7 @@
 #define ZONE_COUNT 8
 #define ADAPTER_COUNT 3
 #define MAX_VARIANTS 8
+#define OTP_SIZE 32
 
 /* FpcStatus */
 enum
@@ -38,7 +40,6 @@ enum
     FPC_SENSOR_CONFIGURATION_DOES_NOT_EXIST = 0x10,
     FPC_DOES_NOT_SUPPORT_THIS_COMPANION_CHIP = 0x11,
     FPC_IMAGE_TYPE_NOT_SUPPORTED = 0x12,
-    FPC_NOT_IMPLEMENTED = 0x19,
     FPC_NOT_SUPPORTED = 0x24,
     FPC_REQUESTED_AREA_SIZE_IS_INCORRECT = 0x25,
     FPC_FINGERDETECT_TIMEOUT = 0x34,
@@ -48,7 +49,10 @@ enum
     FPC_REGISTER_IS_NOT_WRITABLE = 0x3C,
     FPC_OUT_OF_BOUNDS = 0x3D,
     FPC_SENSORSTRUCT_NOT_CONNECTED = 69,
-    FPC_DEVICE_ALREADY_OPEN = 70
+    FPC_DEVICE_ALREADY_OPEN = 70,
+    FPC_OTP_WAFER_SECTION_EMPTY = 73,
+    FPC_OTP_DRIVER_INVALID_BUFFER_SIZE = 74,
+    FPC_OTP_DRIVER_WRITE_FAILED = 76
 };
 
 /* FpcLoggingLevel, FpcSwingDetection, sensor_type_t, fpc_companion_chip_type_t, Revision */
@@ -235,6 +239,86 @@ typedef struct
     fpc_sensor_t *connected_sensor;
 } sensor_driver_t;
 
+/* Otp.Internal.OtpSectionInfoNative */
+typedef struct
+{
+    int32_t flags;
+    uint8_t version;
+    uint8_t size;
+    uint8_t offset;
+} otp_section_info_t;
+
+/* Otp.Internal.OtpInfoNative */
+typedef struct
+{
+    uint8_t data[OTP_SIZE];
+    uint32_t total_bit_errors;
+    uint32_t max_bit_errors_in_one_byte;
+    uint8_t is_old_layout;
+    otp_section_info_t sections[4]; /* wafer, package, module, vendor */
+} otp_info_t;
+
+/* Otp.Internal.OtpWaferSectionNative (Pack = 1) */
+typedef struct __attribute__((packed))
+{
+    char lot_id[7];
+    int16_t x_coordinate;
+    int16_t y_coordinate;
+    uint8_t id;
+    int8_t clock_trim_osc_hi;
+    int8_t clock_trim_osc_lo;
+    uint16_t date_year;
+    uint8_t date_month;
+    uint8_t date_day;
+} otp_wafer_section_t;
+
+/* Otp.Internal.OtpPackageSectionNativeV1 */
+typedef struct
+{
+    char lot_id_companion_chip_tsmc[7];
+    int8_t clock_trim_osc_companion_chip;
+    uint8_t design_version_number;
+} otp_package_section_v1_t;
+
+/* Otp.Internal.OtpPackageSectionNativeV2 */
+typedef struct
+{
+    uint8_t vendor;
+    uint8_t test_result;
+    uint8_t fpc_design_version_number;
+} otp_package_section_v2_t;
+
+/* Otp.Internal.OtpPackageSectionNativeV3, and OtpModuleSectionNativeV1 with the same fields */
+typedef struct
+{
+    uint8_t vendor;
+    uint8_t test_result;
+    uint8_t fpc_design_version_number;
+    uint16_t date_year;
+    uint8_t date_month;
+    uint8_t date_day;
+} otp_dated_section_t;
+
+/* Otp.Internal.OtpModuleSectionNativeV2 */
+typedef struct
+{
+    uint8_t vendor;
+    uint8_t test_result;
+    uint8_t fpc_product_variant;
+    uint8_t fpc_design_version_number;
+    uint8_t external_sensor_available;
+    uint16_t date_year;
+    uint8_t date_month;
+    uint8_t date_day;
+} otp_module_section_v2_t;
+
+/* Otp.Internal.OtpVendorSectionNative */
+typedef struct
+{
+    uint8_t data[31];
+    uint8_t length;
+} otp_vendor_section_t;
+
 /* The bench */
 
 typedef struct
@@ -316,6 +400,8 @@ typedef struct
     int possible_count;
     int possible_variants[MAX_VARIANTS];
     int selected;
+    uint8_t otp[ADAPTER_COUNT][OTP_SIZE];
+    uint8_t otp_versions[ADAPTER_COUNT][4]; /* per section, 0 while blank */
 } state_t;
 
 static log_callback_t global_log_callback;
@@ -1289,24 +1375,331 @@ int WaitForAnalogFingerDetect(sensor_driver_t *sensor, const uint8_t *abort,
     return status;
 }
 
-/* Filled by the OTP part of the stand-in. */
+/* OTP: 32 bytes that a write can only set, in four sections. Each section's fields are packed
+   bit by bit into its bytes, each field offset by a bias that makes its lowest value 0. */
 
-#define NOT_IMPLEMENTED(name, ...) int name(__VA_ARGS__) { return FPC_NOT_IMPLEMENTED; }
+enum { OTP_WAFER, OTP_PACKAGE, OTP_MODULE, OTP_VENDOR };
+enum { OTP_SUPPORTED_VERSION = 1, OTP_MARKED_AS_WRITTEN = 2, OTP_VENDOR_RESERVED = 4 };
 
-NOT_IMPLEMENTED(GetSensorId, sensor_driver_t *sensor, char *id_buffer, uint32_t *id_buffer_size)
-NOT_IMPLEMENTED(ReadOtp, sensor_driver_t *sensor, void *info)
-NOT_IMPLEMENTED(WriteOtpWaferSectionV1, sensor_driver_t *sensor, const void *section)
-NOT_IMPLEMENTED(WriteOtpWaferSectionV2, sensor_driver_t *sensor, const void *section)
-NOT_IMPLEMENTED(WriteOtpWaferSectionV63, sensor_driver_t *sensor)
-NOT_IMPLEMENTED(WriteOtpPackageSectionV1, sensor_driver_t *sensor, const void *section)
-NOT_IMPLEMENTED(WriteOtpPackageSectionV2, sensor_driver_t *sensor, const void *section)
-NOT_IMPLEMENTED(WriteOtpPackageSectionV3, sensor_driver_t *sensor, const void *section)
-NOT_IMPLEMENTED(WriteOtpModuleSectionV1, sensor_driver_t *sensor, const void *section)
-NOT_IMPLEMENTED(WriteOtpModuleSectionV2, sensor_driver_t *sensor, const void *section)
-NOT_IMPLEMENTED(WriteOtpVendorSection, sensor_driver_t *sensor, const void *section)
-NOT_IMPLEMENTED(DecodeOtpWaferSection, const void *info, void *wafer)
-NOT_IMPLEMENTED(DecodeOtpPackageSectionV1, const void *info, void *package)
-NOT_IMPLEMENTED(DecodeOtpPackageSectionV2, const void *info, void *package)
-NOT_IMPLEMENTED(DecodeOtpPackageSectionV3, const void *info, void *package)
-NOT_IMPLEMENTED(DecodeOtpModuleSectionV1, const void *info, void *module)
-NOT_IMPLEMENTED(DecodeOtpModuleSectionV2, const void *info, void *module)
+static const struct
+{
+    uint8_t offset;
+    uint8_t size;
+} otp_sections[4] = { { 0, 12 }, { 12, 7 }, { 19, 5 }, { 24, 8 } };
+
+/* A field of a native section struct: a byte, a signed byte or short, a year (0 for none, else
+   held as year - 1999) or a lot id of six 7-bit characters. */
+enum { FIELD_U8, FIELD_S8, FIELD_S16, FIELD_YEAR, FIELD_LOT };
+
+typedef struct
+{
+    size_t offset;
+    int type;
+    int bits;
+    int bias;
+} otp_field_t;
+
+static const otp_field_t wafer_fields[] =
+{
+    { offsetof(otp_wafer_section_t, lot_id), FIELD_LOT, 7, 0 },
+    { offsetof(otp_wafer_section_t, x_coordinate), FIELD_S16, 9, 128 },
+    { offsetof(otp_wafer_section_t, y_coordinate), FIELD_S16, 9, 128 },
+    { offsetof(otp_wafer_section_t, id), FIELD_U8, 5, 0 },
+    { offsetof(otp_wafer_section_t, clock_trim_osc_hi), FIELD_S8, 5, 16 },
+    { offsetof(otp_wafer_section_t, clock_trim_osc_lo), FIELD_S8, 5, 16 },
+    { offsetof(otp_wafer_section_t, date_year), FIELD_YEAR, 8, 0 },
+    { offsetof(otp_wafer_section_t, date_month), FIELD_U8, 4, 0 },
+    { offsetof(otp_wafer_section_t, date_day), FIELD_U8, 5, 0 }
+};
+
+static const otp_field_t package_v1_fields[] =
+{
+    { offsetof(otp_package_section_v1_t, lot_id_companion_chip_tsmc), FIELD_LOT, 7, 0 },
+    { offsetof(otp_package_section_v1_t, clock_trim_osc_companion_chip), FIELD_S8, 4, 8 },
+    { offsetof(otp_package_section_v1_t, design_version_number), FIELD_U8, 8, 0 }
+};
+
+static const otp_field_t package_v2_fields[] =
+{
+    { offsetof(otp_package_section_v2_t, vendor), FIELD_U8, 7, 0 },
+    { offsetof(otp_package_section_v2_t, test_result), FIELD_U8, 1, 0 },
+    { offsetof(otp_package_section_v2_t, fpc_design_version_number), FIELD_U8, 8, 0 }
+};
+
+/* Package V3 and module V1 */
+static const otp_field_t dated_fields[] =
+{
+    { offsetof(otp_dated_section_t, vendor), FIELD_U8, 7, 0 },
+    { offsetof(otp_dated_section_t, test_result), FIELD_U8, 1, 0 },
+    { offsetof(otp_dated_section_t, fpc_design_version_number), FIELD_U8, 8, 0 },
+    { offsetof(otp_dated_section_t, date_year), FIELD_YEAR, 8, 0 },
+    { offsetof(otp_dated_section_t, date_month), FIELD_U8, 4, 0 },
+    { offsetof(otp_dated_section_t, date_day), FIELD_U8, 5, 0 }
+};
+
+static const otp_field_t module_v2_fields[] =
+{
+    { offsetof(otp_module_section_v2_t, vendor), FIELD_U8, 7, 0 },
+    { offsetof(otp_module_section_v2_t, test_result), FIELD_U8, 1, 0 },
+    { offsetof(otp_module_section_v2_t, fpc_product_variant), FIELD_U8, 5, 0 },
+    { offsetof(otp_module_section_v2_t, fpc_design_version_number), FIELD_U8, 5, 0 },
+    { offsetof(otp_module_section_v2_t, external_sensor_available), FIELD_U8, 1, 0 },
+    { offsetof(otp_module_section_v2_t, date_year), FIELD_YEAR, 8, 0 },
+    { offsetof(otp_module_section_v2_t, date_month), FIELD_U8, 4, 0 },
+    { offsetof(otp_module_section_v2_t, date_day), FIELD_U8, 5, 0 }
+};
+
+#define FIELDS(fields) fields, (int)(sizeof(fields) / sizeof(fields[0]))
+
+static void put_bits(uint8_t *data, int *position, int count, uint32_t value)
+{
+    for (int i = 0; i < count; i++, (*position)++)
+    {
+        if ((value >> i) & 1)
+        {
+            data[*position / 8] |= (uint8_t)(1 << (*position % 8));
+        }
+    }
+}
+
+static uint32_t get_bits(const uint8_t *data, int *position, int count)
+{
+    uint32_t value = 0;
+    for (int i = 0; i < count; i++, (*position)++)
+    {
+        value |= (uint32_t)((data[*position / 8] >> (*position % 8)) & 1) << i;
+    }
+    return value;
+}
+
+static void encode(const otp_field_t *fields, int count, const uint8_t *section, uint8_t *data)
+{
+    int position = 0;
+    for (int i = 0; i < count; i++)
+    {
+        const uint8_t *field = section + fields[i].offset;
+        if (fields[i].type == FIELD_LOT)
+        {
+            for (int c = 0; c < 6; c++)
+            {
+                put_bits(data, &position, 7, field[c]);
+            }
+            continue;
+        }
+        int16_t s16 = 0;
+        uint16_t year = 0;
+        memcpy(fields[i].type == FIELD_S16 ? (void *)&s16 : (void *)&year, field, fields[i].type >= FIELD_S16 ? 2 : 0);
+        int value = fields[i].type == FIELD_U8 ? field[0]
+            : fields[i].type == FIELD_S8 ? (int8_t)field[0]
+            : fields[i].type == FIELD_S16 ? s16
+            : year == 0 ? 0 : year - 1999;
+        put_bits(data, &position, fields[i].bits, (uint32_t)(value + fields[i].bias));
+    }
+}
+
+static void decode(const otp_field_t *fields, int count, const uint8_t *data, uint8_t *section)
+{
+    int position = 0;
+    for (int i = 0; i < count; i++)
+    {
+        uint8_t *field = section + fields[i].offset;
+        if (fields[i].type == FIELD_LOT)
+        {
+            for (int c = 0; c < 6; c++)
+            {
+                field[c] = (uint8_t)get_bits(data, &position, 7);
+            }
+            field[6] = 0;
+            continue;
+        }
+        int value = (int)get_bits(data, &position, fields[i].bits) - fields[i].bias;
+        int16_t s16 = (int16_t)value;
+        uint16_t year = (uint16_t)(value == 0 ? 0 : value + 1999);
+        if (fields[i].type == FIELD_S16 || fields[i].type == FIELD_YEAR)
+        {
+            memcpy(field, fields[i].type == FIELD_S16 ? (void *)&s16 : (void *)&year, 2);
+        }
+        else
+        {
+            field[0] = (uint8_t)value;
+        }
+    }
+}
+
+/* The OTP of the connected sensor, or NULL where it has none. */
+static uint8_t *otp_of(sensor_driver_t *sensor)
+{
+    return model_of(sensor)->has_otp ? state_of(sensor)->otp[state_of(sensor)->adapter] : NULL;
+}
+
+static int write_section(sensor_driver_t *sensor, int section, uint8_t version, const otp_field_t *fields, int count,
+    const void *native, const char *function)
+{
+    CHECK(sensor, 1);
+    uint8_t *otp = otp_of(sensor);
+    uint8_t *otp_version = &state_of(sensor)->otp_versions[state_of(sensor)->adapter][section];
+    if (otp == NULL)
+    {
+        return FPC_NOT_SUPPORTED;
+    }
+    if (native == NULL && count > 0)
+    {
+        return FPC_VALUE_IS_NULL;
+    }
+    if (*otp_version != 0)
+    {
+        return FPC_OTP_DRIVER_WRITE_FAILED;
+    }
+    if (section == OTP_VENDOR)
+    {
+        const otp_vendor_section_t *vendor = native;
+        if (vendor->length > otp_sections[OTP_VENDOR].size)
+        {
+            return FPC_OTP_DRIVER_INVALID_BUFFER_SIZE;
+        }
+        memcpy(otp + otp_sections[OTP_VENDOR].offset, vendor->data, vendor->length);
+    }
+    else
+    {
+        encode(fields, count, native, otp + otp_sections[section].offset);
+    }
+    *otp_version = version;
+    log_line(sensor, function, __LINE__, "OTP section at offset %d written", otp_sections[section].offset);
+    return FPC_SUCCESS;
+}
+
+int ReadOtp(sensor_driver_t *sensor, otp_info_t *info)
+{
+    CHECK(sensor, 1);
+    uint8_t *otp = otp_of(sensor);
+    if (otp == NULL)
+    {
+        return FPC_NOT_SUPPORTED;
+    }
+    memset(info, 0, sizeof(*info));
+    memcpy(info->data, otp, OTP_SIZE);
+    for (int section = 0; section < 4; section++)
+    {
+        uint8_t version = state_of(sensor)->otp_versions[state_of(sensor)->adapter][section];
+        info->sections[section].version = version;
+        info->sections[section].offset = otp_sections[section].offset;
+        info->sections[section].size = otp_sections[section].size;
+        info->sections[section].flags = (version ? OTP_SUPPORTED_VERSION | OTP_MARKED_AS_WRITTEN : 0)
+            | (section == OTP_VENDOR ? OTP_VENDOR_RESERVED : 0);
+    }
+    return FPC_SUCCESS;
+}
+
+int WriteOtpWaferSectionV1(sensor_driver_t *sensor, const otp_wafer_section_t *section)
+{
+    return write_section(sensor, OTP_WAFER, 1, FIELDS(wafer_fields), section, __func__);
+}
+
+int WriteOtpWaferSectionV2(sensor_driver_t *sensor, const otp_wafer_section_t *section)
+{
+    return write_section(sensor, OTP_WAFER, 2, FIELDS(wafer_fields), section, __func__);
+}
+
+/* Version 63 carries no fields. */
+int WriteOtpWaferSectionV63(sensor_driver_t *sensor)
+{
+    return write_section(sensor, OTP_WAFER, 63, NULL, 0, NULL, __func__);
+}
+
+int WriteOtpPackageSectionV1(sensor_driver_t *sensor, const otp_package_section_v1_t *section)
+{
+    return write_section(sensor, OTP_PACKAGE, 1, FIELDS(package_v1_fields), section, __func__);
+}
+
+int WriteOtpPackageSectionV2(sensor_driver_t *sensor, const otp_package_section_v2_t *section)
+{
+    return write_section(sensor, OTP_PACKAGE, 2, FIELDS(package_v2_fields), section, __func__);
+}
+
+int WriteOtpPackageSectionV3(sensor_driver_t *sensor, const otp_dated_section_t *section)
+{
+    return write_section(sensor, OTP_PACKAGE, 3, FIELDS(dated_fields), section, __func__);
+}
+
+int WriteOtpModuleSectionV1(sensor_driver_t *sensor, const otp_dated_section_t *section)
+{
+    return write_section(sensor, OTP_MODULE, 1, FIELDS(dated_fields), section, __func__);
+}
+
+int WriteOtpModuleSectionV2(sensor_driver_t *sensor, const otp_module_section_v2_t *section)
+{
+    return write_section(sensor, OTP_MODULE, 2, FIELDS(module_v2_fields), section, __func__);
+}
+
+int WriteOtpVendorSection(sensor_driver_t *sensor, const otp_vendor_section_t *section)
+{
+    return write_section(sensor, OTP_VENDOR, 1, NULL, 0, section, __func__);
+}
+
+/* Decodes a section from the data and the section's offset in the info handed in. */
+static int decode_section(const otp_info_t *info, int section, const otp_field_t *fields, int count, void *native)
+{
+    if (info == NULL || native == NULL)
+    {
+        return FPC_VALUE_IS_NULL;
+    }
+    decode(fields, count, info->data + info->sections[section].offset, native);
+    return FPC_SUCCESS;
+}
+
+int DecodeOtpWaferSection(const otp_info_t *info, otp_wafer_section_t *wafer)
+{
+    return decode_section(info, OTP_WAFER, FIELDS(wafer_fields), wafer);
+}
+
+int DecodeOtpPackageSectionV1(const otp_info_t *info, otp_package_section_v1_t *package)
+{
+    return decode_section(info, OTP_PACKAGE, FIELDS(package_v1_fields), package);
+}
+
+int DecodeOtpPackageSectionV2(const otp_info_t *info, otp_package_section_v2_t *package)
+{
+    return decode_section(info, OTP_PACKAGE, FIELDS(package_v2_fields), package);
+}
+
+int DecodeOtpPackageSectionV3(const otp_info_t *info, otp_dated_section_t *package)
+{
+    return decode_section(info, OTP_PACKAGE, FIELDS(dated_fields), package);
+}
+
+int DecodeOtpModuleSectionV1(const otp_info_t *info, otp_dated_section_t *module)
+{
+    return decode_section(info, OTP_MODULE, FIELDS(dated_fields), module);
+}
+
+int DecodeOtpModuleSectionV2(const otp_info_t *info, otp_module_section_v2_t *module)
+{
+    return decode_section(info, OTP_MODULE, FIELDS(module_v2_fields), module);
+}
+
+/* The sensor id: lot id, wafer id and x and y coordinates of the wafer section. With no buffer
+   it gives the size the id needs, its terminating zero included. */
+int GetSensorId(sensor_driver_t *sensor, char *id_buffer, uint32_t *id_buffer_size)
+{
+    CHECK(sensor, 1);
+    uint8_t *otp = otp_of(sensor);
+    if (otp == NULL)
+    {
+        return FPC_NOT_SUPPORTED;
+    }
+    uint8_t version = state_of(sensor)->otp_versions[state_of(sensor)->adapter][OTP_WAFER];
+    if (version != 1 && version != 2)
+    {
+        return FPC_OTP_WAFER_SECTION_EMPTY;
+    }
+    otp_wafer_section_t wafer;
+    decode(FIELDS(wafer_fields), otp + otp_sections[OTP_WAFER].offset, (uint8_t *)&wafer);
+    char id[32];
+    int length = snprintf(id, sizeof(id), "%s-W%02u-X%d-Y%d", wafer.lot_id, wafer.id, wafer.x_coordinate, wafer.y_coordinate);
+    *id_buffer_size = (uint32_t)length + 1;
+    if (id_buffer != NULL)
+    {
+        memcpy(id_buffer, id, (size_t)length + 1);
+    }
+    return FPC_SUCCESS;
+}
