@@ -30,7 +30,7 @@ namespace SensorApiNet
         {
             if (status != FpcStatus.FPC_SUCCESS)
             {
-                throw new Exception.SensorApiException(callingMethodName, status);
+                throw new Exception.SensorApiException(status, callingMethodName);
             }
         }
     }

@@ -20,10 +20,12 @@ namespace SensorApiNet.Tests
         }
 
         [Fact]
-        public void OtherStatusGivesGenericTextWithoutDump()
+        public void FailedDeviceCallGivesGenericTextNamingItsCommand()
         {
-            var information = _interpreter.CreateErrorInformation(new SensorApiException(FpcStatus.FPC_OUT_OF_BOUNDS, "SetSpiFrequency"));
+            var sensorApi = Bench.Connect(Bench.SerialB);
+            var exception = Assert.Throws<SensorApiException>(() => sensorApi.SetSpiFrequency(15000001));
 
+            var information = _interpreter.CreateErrorInformation(exception);
             Assert.Equal("Error communicate with sensor, SetSpiFrequency (FPC_OUT_OF_BOUNDS, see log for detailed information)", information.UserText);
             Assert.False(information.PortIsLikelyOpened);
         }
