@@ -92,6 +92,7 @@ namespace SensorApiNet.Tests
             Assert.Equal(new byte[] { 1, 2, 3, 0, 0, 0, 0, 0 }, otp.Data.Skip(otp.Vendor.Offset).Take(otp.Vendor.Size));
             Assert.False(otp.IsVendorEmpty);
             Assert.True(otp.Vendor.IsMarkedAsWritten());
+            Assert.Equal((byte)1, otp.Vendor.Version);
             Assert.EndsWith("01 02 03 00 00 00 00 00", otp.ToHexString());
             Assert.EndsWith("00000001 00000010 00000011 00000000 00000000 00000000 00000000 00000000", otp.ToBinaryString());
         }

@@ -20,9 +20,10 @@ namespace SensorApiNet.Otp.Internal
 
         /// <summary>
         /// Converts the raw version number to T even when T has no matching member, so callers may
-        /// see an undefined enum value.
+        /// see an undefined enum value. A T that is no enum, as the vendor section's byte, gets the
+        /// raw number.
         /// </summary>
-        public T Version => (T)Enum.ToObject(typeof(T), _native.Version);
+        public T Version => typeof(T).IsEnum ? (T)Enum.ToObject(typeof(T), _native.Version) : (T)(object)_native.Version;
 
         /// <summary>
         /// Offset and Size are bytes, so a section can start and span at most 255 bytes.
