@@ -36,11 +36,11 @@ namespace SensorApiNet
 
         public override int GetHashCode()
         {
-            // Overflow wraps instead of throwing. GetHashCode throws when SerialNumber is null,
-            // even though Equals accepts a null SerialNumber.
+            // Overflow wraps instead of throwing. A null SerialNumber hashes as 0, as Equals accepts
+            // it.
             unchecked
             {
-                return (SerialNumber.GetHashCode() * 7) + LocationId.GetHashCode();
+                return ((SerialNumber?.GetHashCode() ?? 0) * 7) + LocationId.GetHashCode();
             }
         }
     }

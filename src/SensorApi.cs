@@ -897,9 +897,7 @@ namespace SensorApiNet
         {
             ThrowIfDeviceNotOpen(nameof(ReadIrq));
             byte irq;
-            // The native status is not checked here, so a failed read still returns whatever value
-            // irq holds.
-            ReadIrq(_sensorDriverStruct, out irq);
+            ThrowIfFailed(ReadIrq(_sensorDriverStruct, out irq), nameof(ReadIrq));
             return irq;
         }
 
