@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using FpcCCore;
@@ -10,7 +9,6 @@ using FpcCCore.Imaging;
 using FpcCCore.Imaging.Interface;
 using FpcCCore.Imaging.MetaData;
 using FpcCCore.Imaging.MetaData.Interface;
-using FpcCCore.Interface;
 using Logger;
 using SensorApiNet.Interface;
 using SensorApiNet.Structs;
@@ -19,8 +17,6 @@ using SensorApiNet.Exception;
 using SensorApiNet.MetaData;
 using SensorApiNet.Otp.Internal;
 using SensorApiNet.Otp.Interface;
-using Exception = System.Exception;
-using SensorApiException = SensorApiNet.Exception.SensorApiException;
 using PixelControl = SensorApiNet.Structs.PixelControl;
 
 namespace SensorApiNet
@@ -413,7 +409,7 @@ namespace SensorApiNet
             _logHelper.AddInstanceLog(deviceHandle, log);
         }
 
-        public void LogLocal(IntPtr deviceHandle, IntPtr message, SensorApiNet.Enums.FpcLoggingLevel logLevel,
+        public void LogLocal(IntPtr deviceHandle, IntPtr message, FpcLoggingLevel logLevel,
             IntPtr functionName, IntPtr file, uint line)
         {
             _logHelper.WriteToLog(deviceHandle, message, logLevel, functionName, file, line, Log);
@@ -1424,7 +1420,7 @@ namespace SensorApiNet
             *_abortedWaitForFingerDetect = true;
         }
 
-        private FpcCCore.Imaging.Interface.IFpcBitmap AddMetaData(FpcCCore.Imaging.Interface.IFpcBitmap fpcBitmap, ImageMetaDataOption imageMetaDataOptions)
+        private IFpcBitmap AddMetaData(IFpcBitmap fpcBitmap, ImageMetaDataOption imageMetaDataOptions)
         {
             var metaDataBitmap = fpcBitmap as IImageMetaData;
             // Bitmaps without metadata support are returned unchanged and get no sensor info.

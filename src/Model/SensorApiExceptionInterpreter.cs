@@ -1,6 +1,5 @@
 using SensorApiNet.Model.Interface;
 using SensorApiNet.Data;
-using System;
 using SensorApiNet.Enums;
 using SensorApiNet.Exception;
 
@@ -12,7 +11,7 @@ namespace SensorApiNet.Model
     /// </summary>
     public class SensorApiExceptionInterpreter : ISensorApiExceptionInterpreter
     {
-        public SensorApiErrorInformation CreateErrorInformation(Exception.SensorApiException sapiException)
+        public SensorApiErrorInformation CreateErrorInformation(SensorApiException sapiException)
         {
             // The full details keep the exception text, command and status for the log, apart from
             // the short message shown to the user.

@@ -1,5 +1,3 @@
-using SensorApiNet.Otp;
-
 namespace SensorApiNet.Otp.Internal
 {
     /// <summary>

@@ -4,7 +4,6 @@ using Logger;
 using SensorApiNet.Enums;
 using SensorApiNet.Otp.Interface;
 using System.Runtime.InteropServices;
-using System.Diagnostics.CodeAnalysis;
 
 
 namespace SensorApiNet.Otp.Internal

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using SensorApiNet.Otp.Interface;
-using System.Diagnostics.CodeAnalysis;
 
 
 namespace SensorApiNet.Otp.Internal

@@ -1,7 +1,5 @@
 using System;
-using System.Linq.Expressions;
 using System.Runtime.InteropServices;
-using IntPtr = System.IntPtr;
 
 
 namespace SensorApiNet.Otp.Internal
