@@ -326,8 +326,7 @@ namespace SensorApiNet
         /// </summary>
         public byte GetPxlGain()
         {
-            var pixelControl = GetPixelControl();
-            return pixelControl.PixelGain;
+            return GetPixelControl().PixelGain;
         }
 
         /// <summary>
@@ -754,9 +753,7 @@ namespace SensorApiNet
             {
                 LogMethodEntry(nameof(SelectedHardware));
                 ThrowIfDeviceNotOpen(nameof(SelectedHardware));
-                // The value is copied to a local because it is passed by reference to native code.
-                HardwareDescriptor localValue = value;
-                ThrowIfFailed(SetSelectedHardware(_sensorDriverStruct, ref localValue), nameof(SelectedHardware));
+                ThrowIfFailed(SetSelectedHardware(_sensorDriverStruct, ref value), nameof(SelectedHardware));
                 // After the native selection succeeds, the cached descriptor, details and feature
                 // flags are refreshed from the driver rather than taken from the value passed in.
                 OnSelectedHardwareChanged();
@@ -1079,8 +1076,7 @@ namespace SensorApiNet
             // A sensor type of INVALID means nothing answered; a closed device reports not
             // connected instead of throwing.
             var sensorType = ReadOutSensorType(out hardwareId);
-            var connected = sensorType != sensor_type_t.INVALID;
-            return connected;
+            return sensorType != sensor_type_t.INVALID;
         }
 
         public unsafe void SetCheckerboardVectorForActiveCurrent(bool invertedCheckerboard)

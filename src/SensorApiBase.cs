@@ -17,8 +17,7 @@ namespace SensorApiNet
         {
             // The logged text is the caller name plus the namespace of SensorApi, not of the
             // derived class.
-            var logString = callingMethodName + " " + typeof(SensorApi).Namespace;
-            Log.Debug(logString, "LogMethodEntry");
+            Log.Debug(callingMethodName + " " + typeof(SensorApi).Namespace, "LogMethodEntry");
         }
 
         /// <summary>

@@ -16,8 +16,7 @@ namespace SensorApiNet
         {
             // Path.Combine joins the folder and the file name, for example "C:\\tools" gives
             // "C:\\tools\\hal_ftdi.dll".
-            var pathAndFilename = Path.Combine(pathToDll, HalInterfaceDllName);
-            HalInterfaceName = pathAndFilename;
+            HalInterfaceName = Path.Combine(pathToDll, HalInterfaceDllName);
         }
 
         public string HalInterfaceName { get; }
