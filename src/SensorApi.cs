@@ -709,9 +709,9 @@ namespace SensorApiNet
 
         private void SetupFeatureSupportProperties(ref Structs.FpcSensor fpcSensor)
         {
-            // A revision byte of 0xFF marks a register the sensor does not have; register 172
-            // present means analog finger detect is available.
-            IsAnalogFingerDetectSupported = fpcSensor.register_revisions[ToRegisterLookupIndex(172)] != 0xFF;
+            // A register the sensor does not have has the revision REVISION_NOT_SUPPORTED; register
+            // 172 present means analog finger detect is available.
+            IsAnalogFingerDetectSupported = (SensorApiNet.Enums.Revision)fpcSensor.register_revisions[ToRegisterLookupIndex(172)] != SensorApiNet.Enums.Revision.REVISION_NOT_SUPPORTED;
             PxlCtrlRevision = (SensorApiNet.Enums.Revision)fpcSensor.register_revisions[ToRegisterLookupIndex(168)];
             IsOtpSupported = fpcSensor.sensor_features.otp_support != SensorApiNet.Enums.Revision.REVISION_NOT_SUPPORTED;
             IsAnalogSampleSupported = IsAnalogSamplingSupported();

@@ -21,7 +21,7 @@ namespace SensorApiNet.Otp.Internal
         /// Capacity of the native vendor buffer; longer payloads are rejected before any native
         /// call.
         /// </summary>
-        private const int MaxSizeVendorSection = 31;
+        internal const int MaxSizeVendorSection = 31;
 
         [DllImport(SensorApiDllName, EntryPoint = "ReadOtp", CallingConvention = CallingConvention.Cdecl)]
         private static extern unsafe FpcStatus Read(SensorDriverStruct* sensor, out OtpInfoNative info);

@@ -7,7 +7,7 @@ namespace SensorApiNet.Otp.Internal
         /// <summary>
         /// Only the first Length bytes hold data.
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 31)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = OtpApi.MaxSizeVendorSection)]
         public byte[] Data;
 
         [MarshalAs(UnmanagedType.U1)]
