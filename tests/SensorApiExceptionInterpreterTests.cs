@@ -10,7 +10,7 @@ namespace SensorApiNet.Tests
         private readonly SensorApiExceptionInterpreter _interpreter = new SensorApiExceptionInterpreter();
 
         [Fact]
-        public void UnknownSensorModelAsksForRegisterDump()
+        public void UnknownSensorModelLeavesThePortLikelyOpen()
         {
             var information = _interpreter.CreateErrorInformation(new SensorApiException(FpcStatus.FPC_SENSOR_MODEL_UNKNOWN, "ConnectToSensor"));
 
